@@ -134,7 +134,7 @@ public class AdHandler : MonoSingleton<AdHandler>
     /// not the editor, an ad is ready and the garage flag is off. If shown, it returns true and
     /// onFinish runs on "hide". Otherwise onFinish runs at once and false is returned.
     /// </summary>
-    public bool CheckShowInterstitial(bool singlePlayer, System.Action onFinish)
+    public bool CheckShowInterstitial(bool singlePlayer, System.Action onFinish = null)
     {
         bool canShowSingle = (DateTime.Now - S_LastSinglePlayerInterstitial).TotalSeconds > RemoteSync.SinglePlayerInterstitialInterval;
         bool canShowMulti = (DateTime.Now - S_LastMultiPlayerInterstitial).TotalSeconds > RemoteSync.MultiplayerInterstitialInterval;

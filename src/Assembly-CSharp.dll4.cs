@@ -356,7 +356,7 @@ public class GarageItemButton : MonoBehaviour
 		carPlayer = itemModel.GetComponent<HtrPlayer>();
 		MonoSingleton<HtrInventory>.Inst.UpdateCar(Car, carPlayer);
 		carPlayer.SetTrailEnabled(enabled: false);
-		carPlayer.SetLightsEnabled(enabled: false);
+		carPlayer.SetLightsEnabled(enable: false);
 		((Behaviour)carPlayer).enabled = false;
 	}
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
-using HTR.Events;
 
 /// <summary>
 /// Organizes all the environment aesthetics and look and feel.

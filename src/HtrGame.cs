@@ -6,8 +6,6 @@ using UnityEngine.Analytics.Experimental;
 using UnityEngine.SceneManagement;
 using UnityEngine.Audio;
 using UnityEngine.UI;
-using UnityEngine.Networking;
-using TapjoyUnity;
 
 public class HtrGame : MonoSingleton<HtrGame>
 {
@@ -433,7 +431,7 @@ public class HtrGame : MonoSingleton<HtrGame>
         // during the race.
         foreach (var panel in PanelManager.PanelLookup.Values)
         {
-            if (panel.gameObject.activeSelf && panel.id != PanelID.Hud)
+            if (panel.gameObject.activeSelf && panel.id != PanelID.HUD)
             {
                 panel.Transition("Off");
             }

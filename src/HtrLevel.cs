@@ -256,7 +256,7 @@ public class HtrLevel : MonoSingleton<HtrLevel>
 
     public GameObject GetNextTrack(int difficulty)
     {
-        if (HtrGame.CurrentState == HtrGame.State.Menu)
+        if (HtrGame.CurrentState == HtrGame.State.MainMenu)
         {
             endTracks++;
             return endTrack;

@@ -86,7 +86,7 @@ public class HtrStore : MonoSingleton<HtrStore>{
 
     void Update()
     {
-        if (HtrGame.CurrentState == HtrGame.State.Paused || HtrGame.CurrentState == HtrGame.State.Eor)
+        if (HtrGame.Paused || HtrGame.CurrentState == HtrGame.State.Eor)
         {
             // Remaining offer time: start plus the remotely set duration, minus now. The value
             // read is RemoteSync.FppDuration, not fppTimeLimitHours.

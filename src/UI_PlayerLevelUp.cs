@@ -1,7 +1,6 @@
 using System.Timers;
 using UnityEngine;
 using UnityEngine.UI;
-using HTR.Multiplayer;
 
 public class UI_PlayerLevelUp : MonoBehaviour
 {
