@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Shows one popup at a time and queues the rest. This object is active only while a popup is
+/// up; each request is shown in the child PopupWindowContainer with its window id (the Default
+/// one when there is none). The windows' buttons call PositiveButton and NegativeButton.
+/// </summary>
+public class PopupWindowUI : MonoBehaviour
+{
+    public static PopupWindowUI instance;
+
+    /// <summary>
+    /// What the back key does while a popup shows: closing it as a negative answer.
+    /// </summary>
+    public Action CancelCallback;
+
+    readonly Queue<PopupMessageBase.PopupInfo> queue = new Queue<PopupMessageBase.PopupInfo>();
+    readonly Dictionary<PopupWindowContainer.PopupIDs, PopupWindowContainer> windows = new Dictionary<PopupWindowContainer.PopupIDs, PopupWindowContainer>();
+    PopupMessageBase.PopupInfo current;
+    PopupWindowContainer currentWindow;
+
+    /// <summary>
+    /// The object must start active so Awake runs; it hides itself until the first popup.
+    /// </summary>
+    void Awake()
+    {
+        instance = this;
+        foreach (PopupWindowContainer window in GetComponentsInChildren<PopupWindowContainer>(true))
+        {
+            windows[window.id] = window;
+            window.gameObject.SetActive(false);
+        }
+        gameObject.SetActive(false);
+    }
+
+    public bool IsShowing()
+    {
+        return current != null;
+    }
+
+    public void PopupOrQueue(PopupMessageBase.PopupInfo info)
+    {
+        if (current == null && queue.Count == 0)
+            Show(info);
+        else
+            queue.Enqueue(info);
+    }
+
+    /// <summary>
+    /// Shows the window's own texts, with no button actions.
+    /// </summary>
+    public void PopupOrQueue(PopupWindowContainer.PopupIDs id)
+    {
+        PopupOrQueue(new PopupMessageBase.PopupInfo(null, null, null, null, id));
+    }
+
+    public void PositiveButton()
+    {
+        if (current != null)
+            Close(current.positiveAction);
+    }
+
+    public void NegativeButton()
+    {
+        if (current != null)
+            Close(current.negativeAction);
+    }
+
+    void Show(PopupMessageBase.PopupInfo info)
+    {
+        current = info;
+        if (!windows.TryGetValue(info.windowId, out currentWindow))
+            currentWindow = windows[PopupWindowContainer.PopupIDs.Default];
+        gameObject.SetActive(true);
+        currentWindow.Show(info);
+        CancelCallback = NegativeButton;
+    }
+
+    /// <summary>
+    /// Hides the window, runs the button's action, then shows the next queued popup, if any.
+    /// </summary>
+    void Close(Action action)
+    {
+        currentWindow.gameObject.SetActive(false);
+        current = null;
+        currentWindow = null;
+        CancelCallback = null;
+        if (action != null)
+            action();
+        if (current != null)
+            return;
+        if (queue.Count > 0)
+            Show(queue.Dequeue());
+        else
+            gameObject.SetActive(false);
+    }
+}
