@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class UiFlowTests : TestEngine
+{
+    [Fact]
+    public void PanelsSwitchAndNavigateBack()
+    {
+        var root = new GameObject("panels");
+        var panels = new Dictionary<PanelID, Panel>();
+        foreach (var id in new[] { PanelID.MainMenu, PanelID.Store })
+        {
+            var go = new GameObject(id.ToString());
+            go.transform.SetParent(root.transform);
+            panels[id] = go.AddComponent<Panel>();
+            panels[id].id = id;
+        }
+        panels[PanelID.Store].backPanel = panels[PanelID.MainMenu];
+        root.AddComponent<PanelManager>();
+
+        PanelManager.Instance.SwitchToScreen(PanelID.MainMenu, PanelID.Store);
+        Assert.False(PanelManager.Instance.IsScreenEnabled(PanelID.MainMenu));
+        Assert.True(PanelManager.Instance.IsScreenEnabled(PanelID.Store));
+        PanelManager.PanelLookup[PanelID.Store].NavigateBack();
+        Assert.True(PanelManager.Instance.IsScreenEnabled(PanelID.MainMenu));
+        Assert.False(PanelManager.Instance.IsScreenEnabled(PanelID.Store));
+    }
+
+    [Fact]
+    public void PopupsShowOneAtATimeAndRunTheirButtons()
+    {
+        var root = new GameObject("popup");
+        var window = new GameObject("window");
+        window.transform.SetParent(root.transform);
+        var container = window.AddComponent<PopupWindowContainer>();
+        container.id = PopupWindowContainer.PopupIDs.Default;
+        SetField(container, "title", window.AddComponent<Text>());
+        var popup = root.AddComponent<PopupWindowUI>();
+
+        var said = new List<string>();
+        popup.PopupOrQueue(new PopupMessageBase.PopupInfo("one", null, "first", "OK", PopupWindowContainer.PopupIDs.SingleOption, () => said.Add("yes 1"), () => said.Add("no 1")));
+        popup.PopupOrQueue(new PopupMessageBase.PopupInfo("two", null, "second", "OK", PopupWindowContainer.PopupIDs.SingleOption, () => said.Add("yes 2"), () => said.Add("no 2")));
+        Assert.True(popup.IsShowing());
+        Assert.Equal("one", window.GetComponent<Text>().text);
+
+        popup.PositiveButton();
+        Assert.Equal("two", window.GetComponent<Text>().text);
+        popup.CancelCallback();
+        Assert.Equal(new[] { "yes 1", "no 2" }, said);
+        Assert.False(popup.IsShowing());
+        Assert.False(root.activeSelf);
+    }
+}
+
+public class BezierSplineTests : TestEngine
+{
+    [Fact]
+    public void DistancesFollowTheCurveInTheTracksSpace()
+    {
+        var track = new GameObject("track");
+        track.transform.position = new Vector3(10, 0, 0);
+        var spline = track.AddComponent<BezierSpline>();
+        SetField(spline, "points", new[] { Vector3.zero, new Vector3(0, 0, 10), new Vector3(0, 0, 20), new Vector3(0, 0, 30), new Vector3(0, 0, 40), new Vector3(0, 0, 50), new Vector3(0, 0, 60) });
+        SetField(spline, "jumps", new[] { new BezierSpline.Jump { start = 40, end = 45 } });
+
+        Assert.Equal(60f, spline.TotalLength, 1);
+        Assert.Equal(new Vector3(10, 0, 60), spline.GetPoint(1));
+        Assert.Equal(25f, spline.GetPointDistance(25).z, 1);
+        Assert.Equal(10f, spline.GetPointDistance(25).x, 3);
+        spline.GetPointDistance(30, out bool jump);
+        Assert.False(jump);
+        spline.GetPointDistance(42, out jump);
+        Assert.True(jump);
+    }
+}
