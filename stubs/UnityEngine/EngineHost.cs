@@ -108,12 +108,15 @@ namespace UnityEngine
         /// Drops every object, scene, coroutine and log callback; restores Time and Input. Game statics are untouched.
         public static void Reset()
         {
+            // Assets (prefabs) stay, as files on disk would; every scene object goes.
             foreach (var go in objects)
             {
+                if (go.IsAsset) continue;
                 go.m_Destroyed = true;
                 foreach (var c in go.m_Components) c.m_Destroyed = true;
             }
-            objects.Clear(); behaviours.Clear(); renderers.Clear(); colliders.Clear(); bodies.Clear();
+            objects.RemoveAll(go => !go.IsAsset);
+            behaviours.Clear(); renderers.Clear(); colliders.Clear(); bodies.Clear();
             startQueue.Clear(); coroutines.Clear(); pendingDestroys.Clear(); scenes.Clear(); contacts.Clear();
             building = inFrame = false;
             pendingScene = null;
