@@ -384,6 +384,7 @@ public static class Scene
         Label(panel.transform, "HighScore", "0", TextField.DataField.HighScore);
         Label(panel.transform, "XpBoostTimer", "", TextField.DataField.XpTimer);
         Label(panel.transform, "XpBoostDuration", "", TextField.DataField.BoostXPDuration);
+        Label(panel.transform, "XpBoostButton", "Watch an ad for bonus XP").gameObject.AddComponent<NoAdDisable>();
         Set(menu, "challengeButton", Ui("ChallengeButton", panel.transform));
         Set(menu, "hourLootBox", Ui("HourLootBoxButton", panel.transform));
         menu.globalNotification = Ui("GlobalNotification", panel.transform);
@@ -488,8 +489,10 @@ public static class Scene
         Set(eor, "carXPAnim", carBar.gameObject.AddComponent<Animator>());
         Set(eor, "xpFillWeight", AnimationCurve.Linear(0f, 0f, 1f, 1f));
 
-        Set(eor, "doubleScoreButtonHierarchy", Ui("DoubleXpButton", panel.transform));
-        Set(eor, "doubleScoreClaimedHierarchy", Ui("DoubleXpClaimed", panel.transform));
+        var doubleXp = Label(panel.transform, "DoubleXpButton", "Watch an ad for double XP").gameObject;
+        doubleXp.AddComponent<NoAdDisable>();
+        Set(eor, "doubleScoreButtonHierarchy", doubleXp);
+        Set(eor, "doubleScoreClaimedHierarchy", Label(panel.transform, "DoubleXpClaimed", "Double XP claimed").gameObject);
         var mult = Ui("XpMultiplier", panel.transform);
         Set(eor, "xpMultHierarchy", mult);
         Set(eor, "multText", Label(mult.transform, "XpMultiplier", ""));
@@ -709,9 +712,9 @@ public static class Scene
             timeLimitOverride = time,
             targetScore = target,
             unlockImage = new Sprite { name = "Unlock_" + car },
-            unlockedState = Ui("Unlocked", entry.transform),
-            completedState = Ui("Completed", entry.transform),
-            lockedState = Ui("Locked", entry.transform),
+            unlockedState = Label(entry.transform, entry.name, "Unlocked").gameObject,
+            completedState = Label(entry.transform, entry.name, "Completed").gameObject,
+            lockedState = Label(entry.transform, entry.name, "Locked").gameObject,
         };
     }
 
@@ -725,15 +728,16 @@ public static class Scene
         for (int i = 0; i < cars.Length; i++)
         {
             var entry = Ui("FreeCar_" + cars[i].Item1, go.transform);
+            var available = Label(entry.transform, entry.name, "Available").gameObject;
             free.freeCars[i] = new UI_FreeCars.FreeCarUi
             {
                 carCode = cars[i].Item1,
                 adsNeeded = cars[i].Item2,
-                availableState = Ui("Available", entry.transform),
-                ownedState = Ui("Owned", entry.transform),
-                lockedState = Ui("Locked", entry.transform),
+                availableState = available,
+                ownedState = Label(entry.transform, entry.name, "Owned").gameObject,
+                lockedState = Label(entry.transform, entry.name, "Locked").gameObject,
                 watchesRequiredText = new[] { Label(entry.transform, "AdsNeeded", "") },
-                progressSlider = Bar(entry.transform, "FreeCarProgress_" + cars[i].Item1),
+                progressSlider = Bar(available.transform, "FreeCarProgress_" + cars[i].Item1),
             };
         }
         return go;
