@@ -598,8 +598,10 @@ public static class Prefabs
         var raw = UiChild(art, "RawImage").AddComponent<RawImage>();
         var carHolder = UiChild(go, "CarHolder");
         var isNew = UiChild(go, "NewNotification");
+        isNew.AddComponent<Text>().text = "NEW";
         var rarity = UiChild(go, "Rarity").AddComponent<Image>();
         var tick = UiChild(go, "SelectedTick");
+        tick.AddComponent<Text>().text = "equipped";
         tick.SetActive(false);
 
         var tile = go.AddComponent<GarageItemButton>();

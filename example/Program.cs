@@ -113,13 +113,19 @@ public static class Program
 
     static Type GameType(string name)
     {
-        return typeof(HtrGame).Assembly.GetType(name) ?? throw new ArgumentException("no type " + name);
+        name = name.Substring(name.IndexOf(':') + 1).Split('#')[0];
+        return typeof(HtrGame).Assembly.GetType(name) ?? typeof(Button).Assembly.GetType("UnityEngine.UI." + name) ?? throw new ArgumentException("no type " + name);
     }
 
-    /// <summary>The scene's object of a type, found even on a panel that is switched off.</summary>
-    static UnityEngine.Object SceneObject(Type type)
+    /// <summary>
+    /// The scene's object of a type, found even on a panel that is switched off; "Name:Type" the one
+    /// on the object of that name, "Type#N" the Nth (from 1) of those showing, in the order show lists them.
+    /// </summary>
+    static UnityEngine.Object SceneObject(Type type, string spec)
     {
-        return EngineHost.FindObjectsOfTypeAll(type).FirstOrDefault() ?? throw new ArgumentException("no " + type.Name + " in the scene");
+        var found = spec.Contains('#') ? EngineHost.FindObjectsOfTypeAll(type).Where(o => ((Component)o).gameObject.activeInHierarchy).Skip(int.Parse(spec.Split('#')[1]) - 1)
+            : EngineHost.FindObjectsOfTypeAll(type).Where(o => !spec.Contains(':') || o.name == spec.Split(':')[0]);
+        return found.FirstOrDefault() ?? throw new ArgumentException("no " + spec + " in the scene");
     }
 
     /// <summary>What a button of the scene does: the public method on the scene's object of that type.</summary>
@@ -131,7 +137,7 @@ public static class Program
             .FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length)
             ?? throw new ArgumentException("no method " + target + " with " + args.Length + " arguments");
         var values = method.GetParameters().Select((p, i) => Parse(args[i], p.ParameterType)).ToArray();
-        var result = method.Invoke(method.IsStatic ? null : SceneObject(type), values);
+        var result = method.Invoke(method.IsStatic ? null : SceneObject(type, target.Substring(0, dot)), values);
         EngineHost.Frame(FrameTime);
         return result == null ? "" : result.ToString();
     }
@@ -143,7 +149,7 @@ public static class Program
         var type = GameType(target.Substring(0, dot));
         const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
         var field = type.GetField(target.Substring(dot + 1), all) ?? throw new ArgumentException("no field " + target);
-        field.SetValue(field.IsStatic ? null : SceneObject(type), Parse(value, field.FieldType));
+        field.SetValue(field.IsStatic ? null : SceneObject(type, target.Substring(0, dot)), Parse(value, field.FieldType));
         return "";
     }
 

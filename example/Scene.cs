@@ -496,7 +496,7 @@ public static class Scene
         Set(eor, "garageButton", Ui("GarageButton", panel.transform).transform);
         Set(eor, "crateContainerTrans", Ui("Crates", panel.transform).transform);
         // The garage "new" badge sits on the main menu's garage button.
-        eor.garageNotification = Ui("NewNotification", garageButton);
+        eor.garageNotification = Label(garageButton, "NewNotification", "Garage NEW").gameObject;
         var restart = Ui("RestartButton", panel.transform);
         var home = Ui("HomeButton", panel.transform);
         Set(eor, "challangeModeDisable", new[] { restart, home });
@@ -516,6 +516,7 @@ public static class Scene
         Set(garage, "colorImage", Ui("ColorImage", colorButton.transform).AddComponent<Image>());
         Set(garage, "colorRawImage", Ui("ColorRawImage", colorButton.transform).AddComponent<RawImage>());
         Set(garage, "colorPopupAnim", colorButton.AddComponent<Animator>());
+        colorButton.AddComponent<Button>().onClick.AddListener(() => { garage.NextButtonAnim = colorButton.GetComponent<Animator>(); garage.SetTintSelect(); garage.RefreshShopItems(); });
         Set(garage, "confirmFlipBtnAnim", Ui("ConfirmFlipButton", panel.transform).AddComponent<Animator>());
         Set(garage, "selectMenuAnimator", Ui("SelectMenu", panel.transform).AddComponent<Animator>());
 
@@ -524,11 +525,15 @@ public static class Scene
         for (int i = 0; i < notes.Length; i++)
         {
             var button = Ui(((HtrInventory.SlotType)i) + "Button", categories.transform);
-            notes[i] = Ui("NewNotification", button.transform);
+            notes[i] = Label(button.transform, "NewNotification", ((HtrInventory.SlotType)i) + " NEW").gameObject;
+            // A category button hands its own animator on, opens its category and fills the carousel.
+            var category = i;
+            var buttonAnim = button.AddComponent<Animator>();
+            button.AddComponent<Button>().onClick.AddListener(() => { garage.NextButtonAnim = buttonAnim; garage.SetCategory(category); garage.RefreshShopItems(); });
             if (i == 0)
             {
-                Set(garage, "carCategoryButton", button.AddComponent<Button>());
-                Set(garage, "carCategoryButtonAnim", button.AddComponent<Animator>());
+                Set(garage, "carCategoryButton", button.GetComponent<Button>());
+                Set(garage, "carCategoryButtonAnim", buttonAnim);
             }
             if (i == (int)HtrInventory.SlotType.Back)
                 Set(garage, "nufCategoryButton", button.transform);
@@ -548,7 +553,9 @@ public static class Scene
         var shrink = scroll.AddComponent<ShrinkScrollEdgeItems>();
         Set(shrink, "content", (RectTransform)holder.transform);
         Set(garage, "scrollShrink", shrink);
-        Set(garage, "confirmOverlay", (RectTransform)Ui("ConfirmOverlay", panel.transform).transform);
+        var confirm = Ui("ConfirmOverlay", panel.transform);
+        Set(garage, "confirmOverlay", (RectTransform)confirm.transform);
+        Label(confirm.transform, "EquipLabel", "EQUIP");
         Set(garage, "snapTime", 0.2f);
         Set(garage, "snapCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
         Set(garage, "snapCenterLoc", Ui("SnapCenter", scroll.transform).transform);
