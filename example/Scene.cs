@@ -507,6 +507,8 @@ public static class Scene
     static void BuildGarageScreen(GameObject panel)
     {
         var garage = panel.AddComponent<UI_Garage>();
+        // The screen's entry clip fills the carousel for the category Init opened (the car button is off there).
+        panel.GetComponent<Animator>().AddEvent("On", 0f, "RefreshShopItems");
         garage.partFlashCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
         garage.disabledPanelMaterial = new Material(Shader.Find("Standard")) { name = "DisabledPanel" };
         garage.disabledPanelMaterial.SetColor("_Tint", Color.gray);

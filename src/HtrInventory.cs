@@ -539,6 +539,7 @@ public class HtrInventory : MonoSingleton<HtrInventory> {
 			CarLookup.Add(car.code, car);
 		}
 
+		HtrGatcha.InitiallyUnlockedPaints = HtrGatcha.InitiallyUnlockedRims = 0;
 		ItemLookup = new Dictionary<string, Item>();
 		ItemGroups = new Dictionary<SlotType, List<Item>>();
 		CollectionLookup = new Dictionary<string, List<Item>>();

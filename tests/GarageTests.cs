@@ -187,4 +187,140 @@ public class GarageTests : GameScene
         Assert.True(UI_Garage.S_GarageNufShown);
         Assert.False(TutorialManager.ShowTutorial());
     }
+
+    // ---------------------------------------------------------------- the rules the jobs rest on
+
+    [Fact]
+    public void GatchaKeepsAQueueScriptsTheFirstFiveAndForcesCarsAtTheirLevels()
+    {
+        HtrGatcha.AddPendingBox(HtrGatcha.BoxType.Rare);
+        HtrGatcha.AddPendingBox(HtrGatcha.BoxType.NoCar);
+        Assert.Equal(HtrGatcha.BoxType.Rare, HtrGatcha.GetNextPendingBox());
+        HtrGatcha.ConsumeNextPendingBox();
+        Assert.Equal(HtrGatcha.BoxType.NoCar, HtrGatcha.GetNextPendingBox());
+        HtrGatcha.ConsumeNextPendingBox();
+        Assert.False(HtrGatcha.PendingBoxes);
+        Assert.Equal(HtrGatcha.BoxType.Free, HtrGatcha.GetNextPendingBox());
+
+        string Draw(HtrGatcha.BoxType? box = null)
+        {
+            if (box.HasValue)
+                HtrGatcha.AddPendingBox(box.Value);
+            var code = HtrGatcha.Inst.GetReward(out bool car);
+            return code + (car ? " car" : "");
+        }
+        Assert.Equal(new[] { "B05", "M05", "F05", "C01 car", "R02-8" }, Enumerable.Range(0, 5).Select(_ => Draw()));
+
+        // At a car-unlock level the car is owed, and paid out from the next Free box only.
+        Random.InitState(3);
+        HtrGatcha.SlotProbabilities = new System.Collections.Generic.List<float> { 1, 0, 0, 0, 0, 0, 0 };
+        HtrGame.S_Level = RemoteSync.CarUnlockLevels[0];
+        Assert.Equal("P01", Draw(HtrGatcha.BoxType.NoCar));
+        Assert.Equal("C01 car", Draw());
+        Assert.Equal("P02", Draw());
+        HtrGame.S_Level = 1;
+    }
+
+    [Fact]
+    public void GatchaRollsSlotsByWeightRaritiesByBoxAndGivesNothingWhenAllIsUnlocked()
+    {
+        Random.InitState(7);
+        HtrGatcha.S_BoxesUnlocked = 5;
+        string Draw(HtrGatcha.BoxType box)
+        {
+            HtrGatcha.AddPendingBox(box);
+            return HtrGatcha.Inst.GetReward(out _);
+        }
+        var weights = HtrGatcha.SlotProbabilities;
+
+        // Only the paint slot weighs: paints come in their order, then nothing.
+        HtrGatcha.SlotProbabilities = new System.Collections.Generic.List<float> { 1, 0, 0, 0, 0, 0, 0 };
+        Assert.Equal(new[] { "P01", "P02", "P03", "P04", "P05", "P06", null }, Enumerable.Range(0, 7).Select(_ => Draw(HtrGatcha.BoxType.NoCar)));
+
+        // No slot weighs: a Free box early on has no car slot, a Paid box has.
+        HtrGatcha.SlotProbabilities = new System.Collections.Generic.List<float> { 0, 0, 0, 0, 0, 0, 0 };
+        Assert.Null(Draw(HtrGatcha.BoxType.Free));
+        Assert.Equal("C01", Draw(HtrGatcha.BoxType.Paid));
+
+        // Only decals (no car left to give): the box sets the rarity to start from, falling back to lower ones.
+        Do("set HtrDebug.unlockAllCars true");
+        HtrGatcha.SlotProbabilities = new System.Collections.Generic.List<float> { 0, 0, 1, 0, 0, 0, 0 };
+        HtrInventory.Rarity RarityOf(string code) => HtrInventory.ItemLookup[code].rarity;
+        Assert.Equal(HtrInventory.Rarity.Common, RarityOf(Draw(HtrGatcha.BoxType.NoCar)));
+        Assert.Equal(HtrInventory.Rarity.Rare, RarityOf(Draw(HtrGatcha.BoxType.Rare)));
+        Assert.Equal(HtrInventory.Rarity.Epic, RarityOf(Draw(HtrGatcha.BoxType.Epic)));
+        HtrInventory.ItemLookup["D03-0"].S_Unlocked = true;
+        Assert.Equal(HtrInventory.Rarity.Rare, RarityOf(Draw(HtrGatcha.BoxType.Epic)));
+
+        HtrGatcha.SlotProbabilities = weights;
+        Do("set HtrDebug.unlockAllItems true");
+        HtrGatcha.S_CurrentRimUnlock = 999;
+        HtrGatcha.AddPendingBox(HtrGatcha.BoxType.Paid);
+        Do("call HtrGatcha.OpenBoxes", "wait 1");
+        Assert.Null(UI_Unlock.RewardCode);
+        Assert.False(PanelManager.Instance.IsScreenEnabled(PanelID.Unlock));
+    }
+
+    [Fact]
+    public void SelectingPreviewsAndEquippingKeepsThePicks()
+    {
+        var ocean = HtrInventory.ItemLookup["P01"];
+        Assert.False(ocean.S_Unlocked);
+        Do("call UI_MainMenu.TransitionToGarage", "call CarButton:Button.Click");
+        var coupe = Object.FindObjectsOfType<GarageItemButton>().First(t => t.Car != null && t.Car.code == "C01");
+        coupe.ButtonPressed();
+        Assert.Equal("C01", HtrInventory.S_SelectedCar.code);
+        Assert.True(ocean.S_Unlocked); // the selected car's own paint
+        coupe.ButtonPressed();
+        Assert.Equal("Locked_Pressed", coupe.itemAnim.CurrentState);
+        Assert.Equal("C00", HtrInventory.S_EquippedCar.code);
+        Do("call UI_Garage.CloseGarage", "wait 0.5");
+        Assert.Equal("C00", HtrInventory.S_SelectedCar.code);
+        Assert.False(ocean.S_Unlocked);
+
+        var car = HtrInventory.S_SelectedCar;
+        car.SelectItem("P03");
+        Assert.Equal("P00", car.GetEquippedItem(SlotType.Paint).code);
+        car.EquipItem(SlotType.Paint);
+        Assert.Equal("P03", car.GetEquippedItem(SlotType.Paint).code);
+        car.SelectItem("D01-3");
+        car.EquipItem(SlotType.Decal);
+        car.UnselectItem(SlotType.Decal);
+        Assert.Equal("D00-0", car.GetEquippedItem(SlotType.Decal).code);
+        Assert.Equal(car.defaultFront, car.GetEquippedItem(SlotType.Front).code);
+
+        // A rim tile is equipped when its collection is, whatever the tint.
+        car.SelectItem("R01-4");
+        car.EquipItem(SlotType.Rims);
+        Do("call UI_MainMenu.TransitionToGarage", "call RimsButton:Button.Click");
+        Assert.True(Tile("Spoke").Equipped);
+        Assert.False(Tile("Classic").Equipped);
+    }
+
+    [Fact]
+    public void NewUnlocksAreTrackedPerCollectionUntilSeen()
+    {
+        HtrInventory.ItemLookup["D01-4"].S_Unlocked = true;
+        HtrInventory.ItemLookup["P03"].S_Unlocked = true;
+        HtrInventory.CarLookup["C01"].S_Unlocked = true;
+        Assert.Equal(new[] { "D01", "P03" }, HtrInventory.NewItems.OrderBy(c => c));
+        Assert.Contains("D01", HtrInventory.NewInCategory[SlotType.Decal]);
+        Assert.True(HtrInventory.ItemLookup["D01-0"].S_New);
+        Assert.Contains("C01", HtrInventory.NewCars);
+        Assert.False(HtrInventory.ItemLookup["R00-0"].S_New); // unlocked from the start
+
+        var garage = Do("call UI_MainMenu.TransitionToGarage", "call CarButton:Button.Click", "show");
+        Assert.Contains("Car NEW", garage);
+        Assert.Contains("Paint NEW", garage);
+        Assert.Contains("Decal NEW", garage);
+        Assert.DoesNotContain("Paint NEW", Do("call DecalButton:Button.Click", "show"));
+
+        EngineHost.Reset();
+        Program.Start();
+        Assert.Equal(new[] { "D01", "P03" }, HtrInventory.NewItems.OrderBy(c => c));
+        HtrInventory.S_SelectedCar.SelectItem("P03");
+        HtrInventory.S_SelectedCar.SelectItem("D01-2");
+        Assert.Empty(HtrInventory.NewItems);
+        Assert.False(HtrInventory.ItemLookup["D01-4"].S_New);
+    }
 }
