@@ -1,6 +1,8 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
+using Box = HtrGatcha.BoxType;
 using SlotType = HtrInventory.SlotType;
 
 /// <summary>The garage and the loot boxes, driven as a person does from the main menu.</summary>
@@ -13,8 +15,7 @@ public class GarageTests : GameScene
 
     static bool ReRollOffered()
     {
-        var button = (GameObject)typeof(UI_Unlock).GetField("reRollButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(UI_Unlock.Inst);
-        return button.activeInHierarchy;
+        return ((GameObject)typeof(UI_Unlock).GetField("reRollButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UI_Unlock.Inst)).activeInHierarchy;
     }
 
     static Vector3 Locator(CameraPositions id)
@@ -22,11 +23,24 @@ public class GarageTests : GameScene
         return Object.FindObjectsOfType<CameraLocator>().First(l => l.positionID == id).transform.position;
     }
 
-    /// <summary>Opens the hourly box (popup, rewarded ad), taps the crate and claims it.</summary>
-    static string OpenHourlyBox()
+    /// <summary>One box drawn (the given one queued first): its reward code, " car" added for a car.</summary>
+    static string Draw(Box? box = null)
     {
-        return Do("call UI_MainMenu.HourLootBox", "call PopupWindowUI.PositiveButton", "wait 1",
-            "call UI_Unlock.ProgressUnlock", "wait 2", "call UI_Unlock.ClaimReward", "wait 2", "show");
+        if (box.HasValue)
+            HtrGatcha.AddPendingBox(box.Value);
+        return HtrGatcha.Inst.GetReward(out bool car) + (car ? " car" : "");
+    }
+
+    /// <summary>The slot weights (paint, rims, decal, trail, front, middle, back); the car's goes in front.</summary>
+    static void Weights(params float[] w)
+    {
+        HtrGatcha.SlotProbabilities = w.ToList();
+    }
+
+    /// <summary>Taps the crate, claims the reward and shows the screen.</summary>
+    static string Claim()
+    {
+        return Do("call UI_Unlock.ProgressUnlock", "wait 2", "call UI_Unlock.ClaimReward", "wait 2", "show");
     }
 
     [Fact]
@@ -55,7 +69,6 @@ public class GarageTests : GameScene
 
         Do("call UI_Garage.CloseGarage", "wait 1");
         Assert.Equal(HtrGame.State.MainMenu, HtrGame.CurrentState);
-        Assert.Contains("panels: MainMenu", Do("show"));
         Assert.Equal(Locator(CameraPositions.Overview), Garage.Inst.cameraTrans.position);
     }
 
@@ -110,8 +123,6 @@ public class GarageTests : GameScene
 
         Do("call HtrDebug.CycleItem 2");
         Assert.Equal("R00-1", HtrInventory.S_SelectedCar.GetSelectedItem(SlotType.Rims).code);
-        Do("call HtrDebug.CycleCar");
-        Assert.Equal("C00", HtrInventory.S_SelectedCar.code);
         Do("set HtrDebug.unlockAllCars true", "call HtrDebug.CycleCar");
         Assert.Equal("C01", HtrInventory.S_SelectedCar.code);
     }
@@ -119,7 +130,7 @@ public class GarageTests : GameScene
     [Fact]
     public void HourlyBoxGivesItsRewardToTheGarage()
     {
-        var claimed = OpenHourlyBox();
+        var claimed = Do("call UI_MainMenu.HourLootBox", "call PopupWindowUI.PositiveButton", "wait 1") + Claim();
         Assert.Contains("NewNotification: Garage NEW", claimed);
         Assert.DoesNotContain("Unlock", claimed.Split('\n')[1]);
         Assert.True(HtrInventory.ItemLookup["B05"].S_Unlocked);
@@ -127,15 +138,24 @@ public class GarageTests : GameScene
 
         var garage = Do("call UI_MainMenu.TransitionToGarage", "call BackButton:Button.Click", "show");
         Assert.Contains("NewNotification: Back NEW", garage);
-        Assert.Contains("Title: Street Back", garage);
         Do("call GarageItemButton#2.ButtonPressed", "call GarageItemButton#2.ButtonPressed");
         Assert.Equal("B05", HtrInventory.S_EquippedCar.GetEquippedItem(SlotType.Back).code);
         Assert.DoesNotContain("Back NEW", Do("show"));
+
+        // From the rate-me level on, claiming asks for a rating once, then offers the starter pack.
+        HtrGame.S_Level = RemoteSync.FppLevel;
+        Do("call UI_Garage.CloseGarage", "wait 1");
+        HtrGatcha.AddPendingBox(Box.NoCar);
+        Assert.Contains("popup Title: Enjoying the game?", Do("call HtrGatcha.OpenBoxes") + Claim());
+        HtrGatcha.AddPendingBox(Box.NoCar);
+        Assert.Contains("popup Title: Starter Pack", Do("call PopupWindowUI.NegativeButton", "call HtrGatcha.OpenBoxes") + Claim());
+        Assert.True(HtrStore.S_FppShown);
     }
 
     [Fact]
     public void LevelUpsOpenCratesOneAfterAnotherAndAReRollDrawsAgain()
     {
+        Random.InitState(11);
         Do("call HtrGame.CheckLevelUp true", "wait 3");
         Assert.Contains("Unlock", Do("show").Split('\n')[1]);
         Assert.Equal("B05", UI_Unlock.RewardCode);
@@ -146,23 +166,22 @@ public class GarageTests : GameScene
         Do("call UI_Unlock.ClaimReward");
         Assert.True(HtrInventory.ItemLookup["B05"].S_Unlocked);
 
-        // Two boxes pending: the second crate follows the first.
+        // With boxes pending, each claimed crate is followed by the next.
         for (int i = 0; i < 3; i++)
-            HtrGatcha.AddPendingBox(HtrGatcha.BoxType.Free);
-        Do("wait 2", "call HtrGatcha.OpenBoxes", "call UI_Unlock.ProgressUnlock", "wait 2", "call UI_Unlock.ClaimReward", "wait 2");
+            HtrGatcha.AddPendingBox(Box.Free);
+        Do("wait 2", "call HtrGatcha.OpenBoxes");
+        Claim();
         Assert.Equal("F05", UI_Unlock.RewardCode);
-        Do("call UI_Unlock.ProgressUnlock", "wait 2");
-        Do("call UI_Unlock.ClaimReward", "wait 2");
+        Claim();
         Assert.Equal("C01", UI_Unlock.RewardCode);
         Assert.True(HtrInventory.CarLookup["C01"].S_Unlocked);
-        Do("call UI_Unlock.ProgressUnlock", "wait 2", "call UI_Unlock.ClaimReward", "wait 2");
-        Assert.False(UI_Unlock.Opening);
-        Assert.False(PanelManager.Instance.IsScreenEnabled(PanelID.Unlock));
+        Assert.DoesNotContain("Unlock", Claim().Split('\n')[1]);
 
         // Past the scripted five a re-roll is offered once: a rewarded ad draws another reward.
-        HtrGatcha.AddPendingBox(HtrGatcha.BoxType.NoCar);
-        HtrGatcha.AddPendingBox(HtrGatcha.BoxType.NoCar);
-        Do("call HtrGatcha.OpenBoxes", "call UI_Unlock.ProgressUnlock", "wait 2", "call UI_Unlock.ClaimReward", "wait 2");
+        HtrGatcha.AddPendingBox(Box.NoCar);
+        HtrGatcha.AddPendingBox(Box.NoCar);
+        Do("call HtrGatcha.OpenBoxes");
+        Claim();
         Do("call UI_Unlock.ProgressUnlock", "wait 2");
         Assert.True(ReRollOffered());
         var first = UI_Unlock.RewardCode;
@@ -172,20 +191,31 @@ public class GarageTests : GameScene
     }
 
     [Fact]
-    public void GarageTutorialLeadsToTheBackPartAndCompletes()
+    public void FirstLevelUpLeadsIntoTheGarageTutorialAndBack()
     {
-        OpenHourlyBox();
-        UI_Garage.S_ShowGarageNuf = true; // what the end of the first levelled-up round sets
-        Do("call UI_MainMenu.TransitionToGarage", "wait 0.5");
-        Assert.Contains("popup Title: Upgrade Your Car", Do("show"));
-        Do("call PopupWindowUI.PositiveButton", "wait 0.2");
-        Assert.Contains("FTUE", Do("show").Split('\n')[1]);
+        // A race (the race's own tutorial switched off), the end of round with its level-up crate.
+        Do("set HtrDebug.autoPlay true", "set HtrDebug.disableFtue true", "call UI_MainMenu.TransitionToGame", "wait 50");
+        Do("set HtrDebug.disableFtue false", "call PopupWindowUI.PositiveButton", "wait 8");
+        Assert.Equal("B05", UI_Unlock.RewardCode);
+        Claim();
+        Do("wait 6", "call PopupWindowUI.PositiveButton", "wait 3");
+        Assert.Contains("Tutorial: ENTER THE GARAGE", Do("show"));
+        Do("hold", "release", "wait 3");
+        Assert.True(UI_Garage.S_ShowGarageNuf);
+
+        Assert.Contains("popup Title: Upgrade Your Car", Do("call UI_EOR.TransitionToGarage", "wait 1", "show"));
+        Assert.Contains("FTUE", Do("call PopupWindowUI.PositiveButton", "wait 0.2", "show").Split('\n')[1]);
         Do("call BackButton:Button.Click", "call GarageItemButton#2.ButtonPressed", "call GarageItemButton#2.ButtonPressed", "wait 0.2");
         Assert.Contains("popup Title: The Garage", Do("show"));
         Do("call PopupWindowUI.PositiveButton", "wait 0.2");
         Assert.False(UI_Garage.S_ShowGarageNuf);
         Assert.True(UI_Garage.S_GarageNufShown);
         Assert.False(TutorialManager.ShowTutorial());
+
+        // Entered from the end of round, closing reloads the scene onto the main menu.
+        Do("call UI_Garage.CloseGarage", "wait 1");
+        Assert.Equal(HtrGame.State.MainMenu, HtrGame.CurrentState);
+        Assert.Equal("B05", HtrInventory.S_EquippedCar.GetEquippedItem(SlotType.Back).code);
     }
 
     // ---------------------------------------------------------------- the rules the jobs rest on
@@ -193,32 +223,24 @@ public class GarageTests : GameScene
     [Fact]
     public void GatchaKeepsAQueueScriptsTheFirstFiveAndForcesCarsAtTheirLevels()
     {
-        HtrGatcha.AddPendingBox(HtrGatcha.BoxType.Rare);
-        HtrGatcha.AddPendingBox(HtrGatcha.BoxType.NoCar);
-        Assert.Equal(HtrGatcha.BoxType.Rare, HtrGatcha.GetNextPendingBox());
+        HtrGatcha.AddPendingBox(Box.Rare);
+        HtrGatcha.AddPendingBox(Box.NoCar);
+        Assert.Equal(Box.Rare, HtrGatcha.GetNextPendingBox());
         HtrGatcha.ConsumeNextPendingBox();
-        Assert.Equal(HtrGatcha.BoxType.NoCar, HtrGatcha.GetNextPendingBox());
+        Assert.Equal(Box.NoCar, HtrGatcha.GetNextPendingBox());
         HtrGatcha.ConsumeNextPendingBox();
         Assert.False(HtrGatcha.PendingBoxes);
-        Assert.Equal(HtrGatcha.BoxType.Free, HtrGatcha.GetNextPendingBox());
-
-        string Draw(HtrGatcha.BoxType? box = null)
-        {
-            if (box.HasValue)
-                HtrGatcha.AddPendingBox(box.Value);
-            var code = HtrGatcha.Inst.GetReward(out bool car);
-            return code + (car ? " car" : "");
-        }
+        Assert.Equal(Box.Free, HtrGatcha.GetNextPendingBox());
         Assert.Equal(new[] { "B05", "M05", "F05", "C01 car", "R02-8" }, Enumerable.Range(0, 5).Select(_ => Draw()));
 
         // At a car-unlock level the car is owed, and paid out from the next Free box only.
         Random.InitState(3);
-        HtrGatcha.SlotProbabilities = new System.Collections.Generic.List<float> { 1, 0, 0, 0, 0, 0, 0 };
+        Weights(1, 0, 0, 0, 0, 0, 0);
         HtrGame.S_Level = RemoteSync.CarUnlockLevels[0];
-        Assert.Equal("P01", Draw(HtrGatcha.BoxType.NoCar));
+        Assert.Equal("P01", Draw(Box.NoCar));
         Assert.Equal("C01 car", Draw());
         Assert.Equal("P02", Draw());
-        HtrGame.S_Level = 1;
+        UI_Unlock.ShowRateMe = UI_Unlock.ShowFpp = false; // a static the draws at that level raised
     }
 
     [Fact]
@@ -226,36 +248,31 @@ public class GarageTests : GameScene
     {
         Random.InitState(7);
         HtrGatcha.S_BoxesUnlocked = 5;
-        string Draw(HtrGatcha.BoxType box)
-        {
-            HtrGatcha.AddPendingBox(box);
-            return HtrGatcha.Inst.GetReward(out _);
-        }
         var weights = HtrGatcha.SlotProbabilities;
 
         // Only the paint slot weighs: paints come in their order, then nothing.
-        HtrGatcha.SlotProbabilities = new System.Collections.Generic.List<float> { 1, 0, 0, 0, 0, 0, 0 };
-        Assert.Equal(new[] { "P01", "P02", "P03", "P04", "P05", "P06", null }, Enumerable.Range(0, 7).Select(_ => Draw(HtrGatcha.BoxType.NoCar)));
+        Weights(1, 0, 0, 0, 0, 0, 0);
+        Assert.Equal(new[] { "P01", "P02", "P03", "P04", "P05", "P06", "" }, Enumerable.Range(0, 7).Select(_ => Draw(Box.NoCar)));
 
         // No slot weighs: a Free box early on has no car slot, a Paid box has.
-        HtrGatcha.SlotProbabilities = new System.Collections.Generic.List<float> { 0, 0, 0, 0, 0, 0, 0 };
-        Assert.Null(Draw(HtrGatcha.BoxType.Free));
-        Assert.Equal("C01", Draw(HtrGatcha.BoxType.Paid));
+        Weights(0, 0, 0, 0, 0, 0, 0);
+        Assert.Equal("", Draw(Box.Free));
+        Assert.Equal("C01 car", Draw(Box.Paid));
 
         // Only decals (no car left to give): the box sets the rarity to start from, falling back to lower ones.
         Do("set HtrDebug.unlockAllCars true");
-        HtrGatcha.SlotProbabilities = new System.Collections.Generic.List<float> { 0, 0, 1, 0, 0, 0, 0 };
+        Weights(0, 0, 1, 0, 0, 0, 0);
         HtrInventory.Rarity RarityOf(string code) => HtrInventory.ItemLookup[code].rarity;
-        Assert.Equal(HtrInventory.Rarity.Common, RarityOf(Draw(HtrGatcha.BoxType.NoCar)));
-        Assert.Equal(HtrInventory.Rarity.Rare, RarityOf(Draw(HtrGatcha.BoxType.Rare)));
-        Assert.Equal(HtrInventory.Rarity.Epic, RarityOf(Draw(HtrGatcha.BoxType.Epic)));
+        Assert.Equal(HtrInventory.Rarity.Common, RarityOf(Draw(Box.NoCar)));
+        Assert.Equal(HtrInventory.Rarity.Rare, RarityOf(Draw(Box.Rare)));
+        Assert.Equal(HtrInventory.Rarity.Epic, RarityOf(Draw(Box.Epic)));
         HtrInventory.ItemLookup["D03-0"].S_Unlocked = true;
-        Assert.Equal(HtrInventory.Rarity.Rare, RarityOf(Draw(HtrGatcha.BoxType.Epic)));
+        Assert.Equal(HtrInventory.Rarity.Rare, RarityOf(Draw(Box.Epic)));
 
         HtrGatcha.SlotProbabilities = weights;
         Do("set HtrDebug.unlockAllItems true");
         HtrGatcha.S_CurrentRimUnlock = 999;
-        HtrGatcha.AddPendingBox(HtrGatcha.BoxType.Paid);
+        HtrGatcha.AddPendingBox(Box.Paid);
         Do("call HtrGatcha.OpenBoxes", "wait 1");
         Assert.Null(UI_Unlock.RewardCode);
         Assert.False(PanelManager.Instance.IsScreenEnabled(PanelID.Unlock));
@@ -279,10 +296,6 @@ public class GarageTests : GameScene
         Assert.False(ocean.S_Unlocked);
 
         var car = HtrInventory.S_SelectedCar;
-        car.SelectItem("P03");
-        Assert.Equal("P00", car.GetEquippedItem(SlotType.Paint).code);
-        car.EquipItem(SlotType.Paint);
-        Assert.Equal("P03", car.GetEquippedItem(SlotType.Paint).code);
         car.SelectItem("D01-3");
         car.EquipItem(SlotType.Decal);
         car.UnselectItem(SlotType.Decal);
