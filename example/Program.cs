@@ -118,13 +118,14 @@ public static class Program
     }
 
     /// <summary>
-    /// The scene's object of a type, found even on a panel that is switched off; "Name:Type" the one
-    /// on the object of that name, "Type#N" the Nth (from 1) of those showing, in the order show lists them.
+    /// The scene's object of a type (a showing one first), found even on a panel that is switched
+    /// off; "Name:Type" the one on the object of that name, "Type#N" the Nth (from 1) of those showing, in the order show lists them.
     /// </summary>
     static UnityEngine.Object SceneObject(Type type, string spec)
     {
         var found = spec.Contains('#') ? EngineHost.FindObjectsOfTypeAll(type).Where(o => ((Component)o).gameObject.activeInHierarchy).Skip(int.Parse(spec.Split('#')[1]) - 1)
-            : EngineHost.FindObjectsOfTypeAll(type).Where(o => !spec.Contains(':') || o.name == spec.Split(':')[0]);
+            : EngineHost.FindObjectsOfTypeAll(type).Where(o => !spec.Contains(':') || o.name == spec.Split(':')[0])
+                .OrderBy(o => o is Component c && !c.gameObject.activeInHierarchy);
         return found.FirstOrDefault() ?? throw new ArgumentException("no " + spec + " in the scene");
     }
 

@@ -788,7 +788,7 @@ public static class Scene
     static void BuildPopups(Transform canvas)
     {
         var go = Ui("PopupWindow", canvas);
-        go.AddComponent<PopupWindowUI>();
+        var popup = go.AddComponent<PopupWindowUI>();
         // The window each popup id opens, with the texts it shows when the caller gives none.
         Window(go.transform, PopupWindowContainer.PopupIDs.Default, "", "", "OK");
         Window(go.transform, PopupWindowContainer.PopupIDs.SingleOption, "", "", "OK");
@@ -804,6 +804,13 @@ public static class Scene
         Window(go.transform, PopupWindowContainer.PopupIDs.RateUsPrompt, "Rate Us", "Would you rate us in the store?", "Rate");
         Window(go.transform, PopupWindowContainer.PopupIDs.FTUE_Upgrade, "Upgrade Your Car", "Equip parts to boost your stats", "OK");
         Window(go.transform, PopupWindowContainer.PopupIDs.FTUE_Overview, "The Garage", "Pick a part to try it on", "OK");
+        foreach (var button in go.GetComponentsInChildren<Button>(true))
+        {
+            if (button.name == "PositiveButton")
+                button.onClick.AddListener(popup.PositiveButton);
+            else
+                button.onClick.AddListener(popup.NegativeButton);
+        }
     }
 
     static void Window(Transform parent, PopupWindowContainer.PopupIDs id, string title, string message, string button)
@@ -813,8 +820,10 @@ public static class Scene
         window.id = id;
         window.title = Label(go.transform, "Title", title);
         window.message = Label(go.transform, "Message", message);
-        window.positiveButtonLabel = Label(Ui("PositiveButton", go.transform).transform, "Label", button);
-        Ui("NegativeButton", go.transform);
+        var positive = Ui("PositiveButton", go.transform);
+        positive.AddComponent<Button>();
+        window.positiveButtonLabel = Label(positive.transform, "Label", button);
+        Ui("NegativeButton", go.transform).AddComponent<Button>();
         window.image = Ui("Image", go.transform).AddComponent<Image>();
     }
 
