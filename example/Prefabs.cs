@@ -472,9 +472,10 @@ public static class Prefabs
 
     static void CreateTracks()
     {
-        // The lead-up covers the countdown (and the camera intro) at full speed; end pieces are
-        // long and there are several, so the finish line always lands on the laid road.
-        leadUp = StraightTrack("Track_LeadUp", 160f);
+        // The lead-up covers the countdown and the camera intro at the fastest car's full speed
+        // (about 86 units/s for 5 s), so the car starts on it; end pieces are long and there are
+        // several, so the finish line always lands on the laid road.
+        leadUp = StraightTrack("Track_LeadUp", 450f);
         endTrack = StraightTrack("Track_End", 400f);
         nufTracks = new[]
         {
