@@ -56,8 +56,10 @@ public class RoundTests : GameScene
             Do("release");
         }
         Assert.Contains("(paused)", WaitFor("Tutorial: TAP TO BOOST!"));
-        Do("hold", "release", "wait 0.6", "hold", "release", "wait 0.45", "hold", "release");
+        Do("wait 0.5", "hold", "release", "wait 0.6", "hold", "release", "wait 0.45", "hold", "release");
         Assert.True(HtrNuf.S_NufCompleted);
+        // Two drifts and the tap section's last tap each add to the combo.
+        Assert.Equal(4, HtrGame.ComboLength);
         Assert.True(UI_HUD.Score > 0);
 
         var eor = WaitFor("popup Message: Tap to continue", 0.5f);
