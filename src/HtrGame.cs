@@ -251,6 +251,7 @@ public class HtrGame : MonoSingleton<HtrGame>
 
         InMultiplayer = false;
         InLocalChallenge = false;
+        StartCoroutine(CheckPermissions());
     }
 
     private IEnumerator CheckPermissions()

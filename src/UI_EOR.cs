@@ -126,6 +126,7 @@ public class UI_EOR : MonoBehaviour
         paused = false;
         leveledUp = false;
         PanelManager.Instance.SwitchToScreen(PanelID.HUD, PanelID.EOR);
+        MonoSingleton<Leaderboards>.Inst.PostScore(UI_HUD.Score);
 
         // For example, a double-XP multiplier of 2 with the score multiplier bought gives 2 * 2 =
         // 4.
