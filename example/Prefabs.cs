@@ -510,6 +510,7 @@ public static class Prefabs
             var go = EngineHost.CreatePrefab(name);
             Renderer<MeshRenderer>(go, NewMaterial(name)).gameObject.AddComponent<EnvironmentColorElement>().colorType = ColorTypes.Prop;
             var prop = go.AddComponent<HtrProp>();
+            go.AddComponent<EventRelay>().target = go;
             prop.overhead = overhead;
             return prop;
         }

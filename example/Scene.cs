@@ -51,6 +51,7 @@ public static class Scene
         roots.Add(canvas);
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1080f, 1920f);
+        canvas.AddComponent<SetPixelDragThreshold>();
         var panels = Ui("PanelManager", canvas.transform);
         panels.AddComponent<PanelManager>();
         var screens = new Dictionary<PanelID, GameObject>();
@@ -230,6 +231,10 @@ public static class Scene
         cam.fieldOfView = 60f;
         var anim = camGo.AddComponent<Animator>();
         var camera = camGo.AddComponent<HtrCamera>();
+        // A light that keeps over the camera, turning with it about the vertical axis.
+        var light = Root("SunLight").AddComponent<MatchTransform>();
+        light.targetTransform = camGo.transform;
+        light.matchPosition = light.posX = light.posZ = light.matchRotation = light.rotY = true;
         Set(camera, "anim", anim);
         Set(camera, "pivot", pivot.transform);
         Set(camera, "introAnimNames", new[] { "Intro_1", "Intro_2" });
@@ -371,6 +376,8 @@ public static class Scene
         Root("TenjinHandler").AddComponent<TenjinHandler>();
         Set(Root("Region").AddComponent<Region>(), "m_editorRegion", Region.ERegion.US);
         Root("Pooling").AddComponent<Pooling>().poolableObjects = new List<Pooling.PoolableObject>();
+        Root("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        Root("Screenshot").AddComponent<Screenshot>();
     }
 
     // ---------------------------------------------------------------- screens
@@ -378,6 +385,7 @@ public static class Scene
     static GameObject BuildMainMenu(GameObject panel)
     {
         var menu = panel.AddComponent<UI_MainMenu>();
+        panel.AddComponent<FirstInteractionLogger>();
         Label(panel.transform, "PlayerLevel", "1", TextField.DataField.PlayerLevel);
         Set(menu, "xpSlider", Bar(panel.transform, "XpBar"));
         Set(menu, "slideTime", 0.5f);
@@ -657,8 +665,9 @@ public static class Scene
     static void BuildSettings(GameObject panel)
     {
         var settings = panel.AddComponent<UI_Settings>();
-        Set(settings, "muteTextGameObject", Label(panel.transform, "SoundOff", "Sound Off").gameObject);
-        Set(settings, "unmuteTextGameObject", Label(panel.transform, "SoundOn", "Sound On").gameObject);
+        // The button's label: "Mute" while the sound plays (S_Mute on), "Unmute" while it is off.
+        Set(settings, "muteTextGameObject", Label(panel.transform, "MuteButton", "Mute").gameObject);
+        Set(settings, "unmuteTextGameObject", Label(panel.transform, "UnmuteButton", "Unmute").gameObject);
         Set(settings, "restoreGameObject", Switch(panel.transform, "RestorePurchasesButton", EnableSwitch.DataField.RestorePurchasesButton));
     }
 
@@ -696,6 +705,9 @@ public static class Scene
         Label(screens[PanelID.CarLevelUp].transform, "CarLevel", "", TextField.DataField.CarLevel);
         Label(screens[PanelID.CarLevelUp].transform, "PrevCarLevel", "", TextField.DataField.PrevCarLevel);
         Label(screens[PanelID.Loading].transform, "Loading", "", TextField.DataField.LoadingText);
+        var spinner = Ui("LoadingSpinner", screens[PanelID.Loading].transform).AddComponent<Rotator>();
+        Set(spinner, "speed", 180f);
+        Set(spinner, "vector", Vector3.back);
         Label(screens[PanelID.FTUE].transform, "Tutorial", "", TextField.DataField.TutorialText);
     }
 
