@@ -693,6 +693,10 @@ public static class Scene
             Challenge(challenges.transform, "C02", "C00", 45f, 3000),
             Challenge(challenges.transform, "C03", "C02", 45f, 6000),
         };
+        // Its back button, which the back key (Escape) clicks.
+        var back = Label(challenges.transform, "BackButton", "Back").gameObject;
+        back.AddComponent<Button>().onClick.AddListener(challenges.TrasitionToMenu);
+        back.AddComponent<AndroidBack>();
 
         var levelUp = screens[PanelID.PlayerLevelUp];
         levelUp.AddComponent<UI_PlayerLevelUp>();
