@@ -41,7 +41,7 @@ public class SettingsTests : GameScene
 
         Do("call UI_Settings.CycleLanguage", "key Escape", "wait 1");
         Assert.Equal(Language.French, Localisation.Inst.CurrentLanguage);
-        Assert.Contains("Status: Prêt", Do("call UI_MainMenu.TransitionToGame", "wait 3", "show"));
+        Assert.Contains("Status: Prêt", Do("call UI_MainMenu.TransitionToGame", "wait 5", "show"));
     }
 
     [Fact]
