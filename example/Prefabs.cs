@@ -756,21 +756,9 @@ public static class Prefabs
         return r;
     }
 
-    static FieldInfo Field(object target, string field)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-                return f;
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
+    static void Set(object target, string field, object value) => Scene.Set(target, field, value);
 
-    /// <summary>What the inspector does: sets a serialized field, public or private.</summary>
-    static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
-
-    static object Get(object target, string field) => Field(target, field).GetValue(target);
+    static object Get(object target, string field) => Scene.Get(target, field);
 
     static void SetSplinePoints(BezierSpline spline, Vector3[] points)
     {

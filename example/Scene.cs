@@ -959,12 +959,12 @@ public static class Scene
     }
 
     /// <summary>What the inspector does for a serialized field.</summary>
-    static void Set(object target, string name, object value)
+    public static void Set(object target, string name, object value)
     {
         Field(target, name).SetValue(target, value);
     }
 
-    static object Get(object target, string name)
+    internal static object Get(object target, string name)
     {
         return Field(target, name).GetValue(target);
     }

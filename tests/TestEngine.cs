@@ -76,10 +76,4 @@ public abstract class TestEngine : IDisposable
     {
         EngineHost.Reset();
     }
-
-    /// <summary>What the scene file would hold: a serialized field set before Awake.</summary>
-    protected static void SetField(object target, string name, object value)
-    {
-        target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-    }
 }

@@ -36,7 +36,7 @@ public class UiFlowTests : TestEngine
         window.transform.SetParent(root.transform);
         var container = window.AddComponent<PopupWindowContainer>();
         container.id = PopupWindowContainer.PopupIDs.Default;
-        SetField(container, "title", window.AddComponent<Text>());
+        Scene.Set(container, "title", window.AddComponent<Text>());
         var popup = root.AddComponent<PopupWindowUI>();
 
         var said = new List<string>();
@@ -62,8 +62,8 @@ public class BezierSplineTests : TestEngine
         var track = new GameObject("track");
         track.transform.position = new Vector3(10, 0, 0);
         var spline = track.AddComponent<BezierSpline>();
-        SetField(spline, "points", new[] { Vector3.zero, new Vector3(0, 0, 10), new Vector3(0, 0, 20), new Vector3(0, 0, 30), new Vector3(0, 0, 40), new Vector3(0, 0, 50), new Vector3(0, 0, 60) });
-        SetField(spline, "jumps", new[] { new BezierSpline.Jump { start = 40, end = 45 } });
+        Scene.Set(spline, "points", new[] { Vector3.zero, new Vector3(0, 0, 10), new Vector3(0, 0, 20), new Vector3(0, 0, 30), new Vector3(0, 0, 40), new Vector3(0, 0, 50), new Vector3(0, 0, 60) });
+        Scene.Set(spline, "jumps", new[] { new BezierSpline.Jump { start = 40, end = 45 } });
 
         Assert.Equal(60f, spline.TotalLength, 1);
         Assert.Equal(new Vector3(10, 0, 60), spline.GetPoint(1));
