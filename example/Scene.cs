@@ -385,6 +385,10 @@ public static class Scene
     static GameObject BuildMainMenu(GameObject panel)
     {
         var menu = panel.AddComponent<UI_MainMenu>();
+        // The menu's "On" clip, entered whenever the menu shows, runs its Init (the XP bar).
+        var anim = panel.GetComponent<Animator>();
+        anim.defaultState = "On";
+        anim.AddEvent("On", 0f, "Init");
         panel.AddComponent<FirstInteractionLogger>();
         Label(panel.transform, "PlayerLevel", "1", TextField.DataField.PlayerLevel);
         Set(menu, "xpSlider", Bar(panel.transform, "XpBar"));

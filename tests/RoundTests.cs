@@ -133,6 +133,7 @@ public class RoundTests : GameScene
         Assert.Contains("HighScore: " + high.ToString("n0"), menu);
         Assert.Contains("PlayerLevel: " + HtrGame.S_Level, menu);
         Assert.Equal(xp, HtrGame.S_Xp);
+        Assert.Contains("XpBar: " + HtrGame.LevelProgress.ToString("0.00", CultureInfo.InvariantCulture), menu);
     }
 
     [Fact]
