@@ -12,10 +12,12 @@ public class CustUtilsTests : TestEngine
     }
 
     [Fact]
-    public void DelayWaitsItsSecondsAndNotWhilePaused()
+    public void DelayWaitsItsSecondsNotWhilePausedAndEndsWhenSkipped()
     {
-        bool paused = false, done = false;
-        NewHost().StartCoroutine(CustUtils.Delay(1f, () => done = true, () => paused));
+        bool paused = false, done = false, skip = false, skipped = false;
+        var host = NewHost();
+        host.StartCoroutine(CustUtils.Delay(1f, () => done = true, () => paused));
+        host.StartCoroutine(CustUtils.Delay(10f, () => skipped = true, null, () => skip));
         EngineHost.Run(0.5f, 0.1f);
         paused = true;
         EngineHost.Run(2f, 0.1f);
@@ -23,40 +25,25 @@ public class CustUtilsTests : TestEngine
         paused = false;
         EngineHost.Run(0.6f, 0.1f);
         Assert.True(done);
-    }
-
-    [Fact]
-    public void DelaySkipsAtOnceWhenAsked()
-    {
-        bool skip = false, done = false;
-        NewHost().StartCoroutine(CustUtils.Delay(10f, () => done = true, null, () => skip));
-        EngineHost.Run(1f, 0.1f);
+        Assert.False(skipped);
         skip = true;
         EngineHost.Frame(0.1f);
-        Assert.True(done);
+        Assert.True(skipped);
     }
 
     [Fact]
-    public void TimerLoopTicksUpThenCompletes()
+    public void TimerLoopsTickFromZeroToOneOrBackThenComplete()
     {
-        var ticks = new List<float>();
+        var up = new List<float>();
+        var down = new List<float>();
         bool done = false;
-        NewHost().StartCoroutine(CustUtils.TimerLoop(1f, ticks.Add, () => done = true));
+        NewHost().StartCoroutine(CustUtils.TimerLoop(1f, up.Add, () => done = true));
+        NewHost().StartCoroutine(CustUtils.PausableTimerLoop(1f, down.Add, null, () => false, null, true));
         EngineHost.Run(1.2f, 0.25f);
-        Assert.Equal(0f, ticks[0]);
-        Assert.Equal(1f, ticks[ticks.Count - 1]);
-        Assert.True(ticks.TrueForAll(t => t >= 0 && t <= 1));
+        Assert.Equal(new[] { 0f, 1f }, new[] { up[0], up[up.Count - 1] });
+        Assert.True(up.TrueForAll(t => t >= 0 && t <= 1));
         Assert.True(done);
-    }
-
-    [Fact]
-    public void ReversedTimerRunsFromOneToZero()
-    {
-        var ticks = new List<float>();
-        NewHost().StartCoroutine(CustUtils.PausableTimerLoop(1f, ticks.Add, null, () => false, null, true));
-        EngineHost.Run(1.2f, 0.25f);
-        Assert.Equal(1f, ticks[0]);
-        Assert.Equal(0f, ticks[ticks.Count - 1]);
+        Assert.Equal(new[] { 1f, 0f }, new[] { down[0], down[down.Count - 1] });
     }
 
     [Fact]
