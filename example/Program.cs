@@ -30,7 +30,9 @@ public static class Program
                 break;
             try
             {
-                Console.WriteLine(Run(line));
+                var output = Run(line);
+                if (output.Length > 0)
+                    Console.WriteLine(output);
             }
             catch (Exception e)
             {
