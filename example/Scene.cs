@@ -432,6 +432,7 @@ public static class Scene
         var bonus = Ui("CompletionBonus", panel.transform);
         Label(bonus.transform, "CompletionBonus", "", TextField.DataField.CompletionBonus);
         var bonusAnim = bonus.AddComponent<Animator>();
+        bonusAnim.defaultState = CompletionBonusClip.State;
         bonusAnim.AddEvent(CompletionBonusClip.State, 1f, "MultScore");
         bonusAnim.AddEvent(CompletionBonusClip.State, 2.5f, "TriggerEor");
         bonus.AddComponent<CompletionBonusClip>().hud = hud;
@@ -990,18 +991,13 @@ public class SceneStartup : MonoBehaviour
 }
 
 /// <summary>
-/// The completion banner's clip: it plays when the banner shows, and its events reach the HUD
-/// (clip events are sent only to the Animator's own object).
+/// Passes the completion banner's clip events (its Animator enters the clip whenever the banner
+/// shows) on to the HUD: clip events are sent only to the Animator's own object.
 /// </summary>
 public class CompletionBonusClip : MonoBehaviour
 {
     public const string State = "Show";
     public UI_HUD hud;
-
-    void OnEnable()
-    {
-        GetComponent<Animator>().Play(State);
-    }
 
     void MultScore()
     {
