@@ -82,11 +82,6 @@ public static class Scene
         AfterWire(inventory);
         Blanks.Fill(roots);
 
-        // Saved progress the menu shows from the start (the game pushes these only on change).
-        TextField.UpdateUiElement(TextField.DataField.PlayerLevel, HtrGame.S_Level.ToString());
-        TextField.UpdateUiElement(TextField.DataField.PrevPlayerLevel, (HtrGame.S_Level - 1).ToString());
-        TextField.UpdateUiElement(TextField.DataField.HighScore, string.Format("{0:n0}", HtrGame.S_HighScore));
-
         // Created last, so it wakes after every screen has: then only the main menu and the HUD
         // stay on (HtrGame.TransitionToGame keeps the HUD visible into the race).
         var startup = Root("SceneStartup").AddComponent<SceneStartup>();

@@ -73,7 +73,8 @@ public class TextField : UiHookup<TextField.DataField, Text, string>
 
     /// <summary>
     /// Called at scene start: drops the fields that were destroyed with the previous scene from
-    /// the static registry, so updates only reach live texts. Stored values are kept.
+    /// the static registry, so updates only reach live texts, then pushes the saved level and high
+    /// score, which the game otherwise sends only on change. Other stored values are kept.
     /// </summary>
     public static void InitValues()
     {
@@ -88,6 +89,9 @@ public class TextField : UiHookup<TextField.DataField, Text, string>
             registeredFields[field.type].RemoveWhere(t => !t);
             registered.RemoveAt(i);
         }
+        UpdateUiElement(DataField.PlayerLevel, HtrGame.S_Level.ToString());
+        UpdateUiElement(DataField.PrevPlayerLevel, (HtrGame.S_Level - 1).ToString());
+        UpdateUiElement(DataField.HighScore, string.Format("{0:n0}", HtrGame.S_HighScore));
     }
 
     public override void UpdateField(string s)

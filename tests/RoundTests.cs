@@ -126,6 +126,7 @@ public class RoundTests : GameScene
 
         string saves = Application.persistentDataPath;
         EngineHost.Reset();
+        RestoreStatics();
         Application.SetPersistentDataPath(saves);
         Program.Start();
         var menu = Do("wait 1", "show");

@@ -50,6 +50,15 @@ public abstract class TestEngine : IDisposable
 
     protected TestEngine()
     {
+        RestoreStatics();
+        EngineHost.Reset();
+        Debug.Quiet = true;
+        Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "drift-tests-" + Guid.NewGuid().ToString("N")));
+    }
+
+    /// <summary>Sets the statics back to their values before any test, as a new process has them.</summary>
+    protected static void RestoreStatics()
+    {
         foreach (var (field, value) in freshStatics)
         {
             if (!field.IsInitOnly)
@@ -67,9 +76,6 @@ public abstract class TestEngine : IDisposable
                 add.Invoke(live, pair == null ? new[] { item } : new[] { pair.GetProperty("Key").GetValue(item), pair.GetProperty("Value").GetValue(item) });
             }
         }
-        EngineHost.Reset();
-        Debug.Quiet = true;
-        Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "drift-tests-" + Guid.NewGuid().ToString("N")));
     }
 
     public void Dispose()
