@@ -11,11 +11,8 @@ using UnityEngine.UI;
 
 public static class Prefabs
 {
-    /// <summary>Cars the free-car list unlocks with ads (special unlock in cars.csv).</summary>
-    public static readonly string[] FreeCarCodes = { "C02", "C03" };
-    /// <summary>Cars the challenge list unlocks, and the car each one requires.</summary>
-    public static readonly string[] ChallengeCarCodes = { "C04", "C05" };
-    public static readonly string[] ChallengeCarsRequired = { "C00", "C01" };
+    /// <summary>Cars the challenge list unlocks (Scene's challenge list).</summary>
+    public static readonly string[] ChallengeCarCodes = { "C02", "C03" };
 
     // Track geometry (units; the base speed is 55 units/s, so a piece takes about 3 s).
     public const float TurnArcRadius = 40f;
@@ -442,23 +439,53 @@ public static class Prefabs
         return CreateTrack(name, pts).gameObject;
     }
 
+    /// <summary>Exit taps are followed by a jump, after an exit straight of the given length.</summary>
     static GameObject TurnTrack(string name, float leadIn, float radius, float exit, bool right, int exitTaps = 0)
     {
         var pts = TurnPoints(leadIn, radius, exit, right, out float a, out float b);
+        float takeOff = exitTaps > 0 ? AddJumpPoints(pts, new Vector3(right ? 1f : -1f, 0f, 0f)) : 0f;
         var track = CreateTrack(name, pts);
         AddTurn(track, pts, a, b, right);
         if (exitTaps > 0)
+        {
             AddTaps(track, pts, b + 25f, exitTaps, 20f, false);
+            SetJump(track, takeOff);
+        }
         return track.gameObject;
     }
 
-    static GameObject TapTrack(string name, float length, int taps, bool boost)
+    /// <summary>A straight with taps 30 units apart from 40 on, then a jump.</summary>
+    static GameObject TapTrack(string name, int taps, bool boost)
     {
         var pts = new List<Vector3> { Vector3.zero };
-        pts.AddRange(Straight(Vector3.zero, Vector3.forward, length));
+        pts.AddRange(Straight(Vector3.zero, Vector3.forward, 40f + (taps - 1) * 30f + 15f));
+        float takeOff = AddJumpPoints(pts, Vector3.forward);
         var track = CreateTrack(name, pts);
         AddTaps(track, pts, 40f, taps, 30f, boost);
+        SetJump(track, takeOff);
         return track.gameObject;
+    }
+
+    /// <summary>
+    /// Appends a jump along dir: a ramp 5 units high over 25, a drop back to the ground and a
+    /// landing straight. Returns the distance of the ramp's top, where the car takes off.
+    /// </summary>
+    static float AddJumpPoints(List<Vector3> pts, Vector3 dir)
+    {
+        var from = pts[pts.Count - 1];
+        var top = from + dir * 25f + Vector3.up * 5f;
+        var ground = top + dir * 5f - Vector3.up * 5f;
+        pts.AddRange(Straight(from, (top - from).normalized, (top - from).magnitude));
+        float takeOff = Length(pts);
+        pts.AddRange(Straight(top, (ground - top).normalized, (ground - top).magnitude));
+        pts.AddRange(Straight(ground, dir, 60f));
+        return takeOff;
+    }
+
+    /// <summary>The take-off stretch: the last 5 units of the ramp.</summary>
+    static void SetJump(HtrTrack track, float takeOff)
+    {
+        Set(track.GetComponent<BezierSpline>(), "jumps", new[] { new BezierSpline.Jump { start = takeOff - 5f, end = takeOff } });
     }
 
     static GameObject BoostTrack(string name, float length)
@@ -481,19 +508,19 @@ public static class Prefabs
         {
             TurnTrack("Track_Nuf_TurnRight", 80f, TurnArcRadius, 60f, true),
             TurnTrack("Track_Nuf_TurnLeft", 60f, TurnArcRadius, 60f, false),
-            TapTrack("Track_Nuf_Taps", 160f, 3, false),
+            TapTrack("Track_Nuf_Taps", 3, false),
         };
 
         var straight = StraightTrack("Track_Straight", 150f);
-        var taps = TapTrack("Track_Straight_Taps", 180f, 3, false);
-        var boostTaps = TapTrack("Track_Straight_TapsBoost", 180f, 4, true);
+        var taps = TapTrack("Track_Straight_Taps", 3, false);
+        var boostTaps = TapTrack("Track_Straight_TapsBoost", 4, true);
         var boost = BoostTrack("Track_Straight_Boost", 180f);
         var wideLeft = TurnTrack("Track_Turn_Wide_L", 50f, TurnArcRadius, 50f, false);
         var wideRight = TurnTrack("Track_Turn_Wide_R", 50f, TurnArcRadius, 50f, true);
         var tightLeft = TurnTrack("Track_Turn_Tight_L", 40f, 30f, 40f, false);
         var tightRight = TurnTrack("Track_Turn_Tight_R", 40f, 30f, 40f, true);
-        var tapLeft = TurnTrack("Track_Turn_Taps_L", 40f, 30f, 100f, false, 3);
-        var tapRight = TurnTrack("Track_Turn_Taps_R", 40f, 30f, 100f, true, 3);
+        var tapLeft = TurnTrack("Track_Turn_Taps_L", 40f, 30f, 75f, false, 3);
+        var tapRight = TurnTrack("Track_Turn_Taps_R", 40f, 30f, 75f, true, 3);
 
         pools = new[]
         {

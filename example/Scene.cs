@@ -137,7 +137,9 @@ public static class Scene
         game.maxSteeringAngle = 30f;
         game.turnSmoothing = 0.3f;
         game.speedLinesSpeedMultiplier = 0.05f;
-        game.jumpGravity = 30f;
+        // HtrPlayer scales jump gravity by the launch speed squared, so a jump's arc is the same
+        // at every speed: from the tracks' ramps (a 1 in 5 slope) the car flies about 50 units.
+        game.jumpGravity = 0.01f;
         game.jumpRotationAmount = 10f;
         game.maxTiltAngle = 10f;
         game.maxTiltDelta = 2f;

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
@@ -62,6 +63,15 @@ public class RoundTests : GameScene
         Assert.Equal(4, HtrGame.ComboLength);
         Assert.True(UI_HUD.Score > 0);
 
+        // The perfect tap section's bonus runs till the jump after it lands, then stays flat.
+        int beforeJump = UI_HUD.Score;
+        Do("wait 2");
+        var landing = UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Single(p => p.name == "Pfx_JumpLanding(Clone)");
+        Assert.Equal(1, landing.playCount);
+        int landed = UI_HUD.Score;
+        Assert.True(landed > beforeJump);
+        Assert.Contains("ScoreTicker: +" + (landed - beforeJump), Do("wait 1", "show"));
+
         var eor = WaitFor("popup Message: Tap to continue", 0.5f);
         Assert.Contains("state: Eor", eor);
         Assert.Contains("panels: EOR", eor);
@@ -101,7 +111,8 @@ public class RoundTests : GameScene
     [Fact]
     public void ARoundLeftToTimeOutIsAStageCompleteWithItsBonus()
     {
-        ReturningPlayer(3);
+        // Seed 4's last second has no drift, whose popup would hold "Stage Complete!" back.
+        ReturningPlayer(4);
         Do("set HtrDebug.autoPlay true", "call UI_MainMenu.TransitionToGame");
         WaitFor("Timer: 00.", 0.5f);
         Thread.Sleep(1100);
