@@ -79,7 +79,8 @@ public class PopupWindowUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Hides the window, runs the button's action, then shows the next queued popup, if any.
+    /// Hides the window, shows the next queued popup if any (else hides this object), then runs
+    /// the button's action, which may show a popup of its own.
     /// </summary>
     void Close(Action action)
     {
@@ -87,13 +88,11 @@ public class PopupWindowUI : MonoBehaviour
         current = null;
         currentWindow = null;
         CancelCallback = null;
-        if (action != null)
-            action();
-        if (current != null)
-            return;
         if (queue.Count > 0)
             Show(queue.Dequeue());
         else
             gameObject.SetActive(false);
+        if (action != null)
+            action();
     }
 }

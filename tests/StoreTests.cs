@@ -184,7 +184,7 @@ public class StoreTests : GameScene, IDisposable
     public void TheXpBoostShowsItsTimerAndMultipliesTheRoundsXp()
     {
         Returning();
-        var offer = Do("call UI_MainMenu.XpBoost", "show");
+        var offer = Do("call UI_MainMenu.BonusXp", "call PositiveButton:Button.Click", "show");
         Assert.Contains("popup Title: Gain XP", offer);
         Assert.Matches(@"XpBoostTimer: 9:5\d", Do("call PopupWindowUI.PositiveButton", "wait 1", "show"));
         Assert.Equal(1.5f, UI_DoubleXP.XpMultiplier);
