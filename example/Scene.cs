@@ -844,7 +844,8 @@ public static class Scene
         var positive = Ui("PositiveButton", go.transform);
         positive.AddComponent<Button>();
         window.positiveButtonLabel = Label(positive.transform, "Label", button);
-        Ui("NegativeButton", go.transform).AddComponent<Button>();
+        if (!PopupWindowUI.OneButtonWindows.Contains(id))
+            Ui("NegativeButton", go.transform).AddComponent<Button>();
         window.image = Ui("Image", go.transform).AddComponent<Image>();
     }
 

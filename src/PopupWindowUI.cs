@@ -12,9 +12,20 @@ public class PopupWindowUI : MonoBehaviour
     public static PopupWindowUI instance;
 
     /// <summary>
-    /// What the back key does while a popup shows: closing it as a negative answer.
+    /// What the back key does while a popup shows: closing it as a negative answer, or with its
+    /// one button on a window that has only a positive one.
     /// </summary>
     public Action CancelCallback;
+
+    /// <summary>
+    /// The windows with only a positive button.
+    /// </summary>
+    public static readonly HashSet<PopupWindowContainer.PopupIDs> OneButtonWindows = new HashSet<PopupWindowContainer.PopupIDs>
+    {
+        PopupWindowContainer.PopupIDs.SingleOption, PopupWindowContainer.PopupIDs.TapToContinue, PopupWindowContainer.PopupIDs.XpLootBox,
+        PopupWindowContainer.PopupIDs.EightysChallange, PopupWindowContainer.PopupIDs.MPUnlock, PopupWindowContainer.PopupIDs.FppPurchased,
+        PopupWindowContainer.PopupIDs.FTUE_Upgrade, PopupWindowContainer.PopupIDs.FTUE_Overview,
+    };
 
     readonly Queue<PopupMessageBase.PopupInfo> queue = new Queue<PopupMessageBase.PopupInfo>();
     readonly Dictionary<PopupWindowContainer.PopupIDs, PopupWindowContainer> windows = new Dictionary<PopupWindowContainer.PopupIDs, PopupWindowContainer>();
@@ -75,7 +86,7 @@ public class PopupWindowUI : MonoBehaviour
             currentWindow = windows[PopupWindowContainer.PopupIDs.Default];
         gameObject.SetActive(true);
         currentWindow.Show(info);
-        CancelCallback = NegativeButton;
+        CancelCallback = OneButtonWindows.Contains(currentWindow.id) ? PositiveButton : NegativeButton;
     }
 
     /// <summary>

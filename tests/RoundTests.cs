@@ -65,9 +65,15 @@ public class RoundTests : GameScene
         var eor = WaitFor("popup Message: Tap to continue", 0.5f);
         Assert.Contains("state: Eor", eor);
         Assert.Contains("panels: EOR", eor);
-        Do("call PopupWindowUI.PositiveButton");
+        // The back key answers the one-button popups as their button does, and the results finish.
+        Do("key Escape");
         Assert.Contains("PlayerLevel: 2", WaitFor("panels: EOR, PlayerLevelUp", 0.5f));
         Assert.True(UI_EOR.S_LevelUpNufCompleted);
+        WaitFor("panels: EOR, Unlock", 0.5f);
+        Do("call UI_Unlock.OpenCrate", "wait 3", "call UI_Unlock.ClaimReward");
+        WaitFor("popup Title: Loot Box!", 0.5f);
+        Do("key Escape", "wait 3", "hold", "release", "wait 1");
+        Assert.Contains("state: Garage", Do("call UI_EOR.TransitionToGarage", "wait 1", "show"));
     }
 
     [Fact]

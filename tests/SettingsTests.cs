@@ -49,6 +49,8 @@ public class SettingsTests : GameScene
     {
         Do("call PanelManager.SwitchToScreen MainMenu Store", "wait 1", "key Escape", "wait 1");
         Assert.Contains("panels: MainMenu", Do("show"));
+        Assert.DoesNotContain("popup Title", Do("call UI_MainMenu.HourLootBox", "key Escape", "wait 1", "show"));
+        Assert.Equal(0, Heyzap.HZIncentivizedAd.ShownCount);
 
         Do("call UI_MainMenu.TransitionToGarage", "wait 2", "call UI_Garage.ShowSpeedStatPopup", "wait 1", "key Escape", "wait 1");
         var garage = Do("show");
