@@ -657,24 +657,31 @@ public static class Scene
     static void BuildStore(GameObject panel)
     {
         var store = panel.AddComponent<UI_Store>();
-        panel.AddComponent<PurchaserNotifier>();
+        // The buttons' clicks, as the inspector sets them: the product codes are HtrStore's.
+        var notifier = panel.AddComponent<PurchaserNotifier>();
+        var codes = UnityEngine.Object.FindObjectOfType<HtrStore>();
         var fpp = Switch(panel.transform, "FppButton", EnableSwitch.DataField.FppButton);
         store.fppButton = fpp.AddComponent<Button>();
+        store.fppButton.onClick.AddListener(notifier.OpenFpp);
         store.fppAnim = fpp.AddComponent<Animator>();
         Label(fpp.transform, "FppPrice", "", TextField.DataField.FppPrice);
         store.fppCountdownHierarchy = Ui("FppCountdown", fpp.transform);
         Label(store.fppCountdownHierarchy.transform, "FppTimer", "", TextField.DataField.FppTimer);
         var doubleXp = Switch(panel.transform, "DoubleXpButton", EnableSwitch.DataField.DoubleXp);
         store.doubleXPButton = doubleXp.AddComponent<Button>();
+        store.doubleXPButton.onClick.AddListener(() => notifier.PurchaseProduct(codes.doubleXpcode));
         store.doubleXp = doubleXp.AddComponent<Animator>();
         Label(doubleXp.transform, "DoubleXpPrice", "", TextField.DataField.DoubleXpPrice);
         var noAds = Switch(panel.transform, "NoAdsButton", EnableSwitch.DataField.NoAds);
         store.noAdsButton = noAds.AddComponent<Button>();
+        store.noAdsButton.onClick.AddListener(() => notifier.PurchaseProduct(codes.noAdsCode));
         store.noAdsAnim = noAds.AddComponent<Animator>();
         Label(noAds.transform, "NoAdsPrice", "", TextField.DataField.NoAdsPrice);
         for (int i = 1; i <= 3; i++)
         {
             var box = Ui("BoxButton" + i, panel.transform);
+            string code = codes.boxProducts[i - 1].code;
+            box.AddComponent<Button>().onClick.AddListener(() => notifier.PurchaseProduct(code));
             Label(box.transform, "BoxPrice" + i, "", (TextField.DataField)Enum.Parse(typeof(TextField.DataField), "BoxProductPrice" + i));
         }
     }
@@ -819,7 +826,7 @@ public static class Scene
         Window(go.transform, PopupWindowContainer.PopupIDs.XpLootBox, "Loot Box!", "Level up to earn loot boxes", "OK");
         Window(go.transform, PopupWindowContainer.PopupIDs.EightysChallange, "Car Unlocked!", "", "OK");
         Window(go.transform, PopupWindowContainer.PopupIDs.MPUnlock, "Multiplayer Unlocked", "Race against other players", "OK");
-        Window(go.transform, PopupWindowContainer.PopupIDs.FirstPurchasePackage, "Starter Pack", "A car, a paint, a trail, 3 loot boxes and no ads", "Buy");
+        var buy = Window(go.transform, PopupWindowContainer.PopupIDs.FirstPurchasePackage, "Starter Pack", "A car, a paint, a trail, 3 loot boxes and no ads", "Buy");
         Window(go.transform, PopupWindowContainer.PopupIDs.FppPurchased, "Thank You!", "Your starter pack is ready", "Open");
         Window(go.transform, PopupWindowContainer.PopupIDs.RateUsEnjoy, "Enjoying the game?", "", "Yes");
         Window(go.transform, PopupWindowContainer.PopupIDs.RateUsPrompt, "Rate Us", "Would you rate us in the store?", "Rate");
@@ -832,9 +839,13 @@ public static class Scene
             else
                 button.onClick.AddListener(popup.NegativeButton);
         }
+        // The Starter Pack's Buy also buys it, through the store screen's PurchaserNotifier.
+        var notifier = UnityEngine.Object.FindObjectOfType<PurchaserNotifier>();
+        var fppCode = UnityEngine.Object.FindObjectOfType<HtrStore>().fppCode;
+        buy.onClick.AddListener(() => notifier.PurchaseProduct(fppCode));
     }
 
-    static void Window(Transform parent, PopupWindowContainer.PopupIDs id, string title, string message, string button)
+    static Button Window(Transform parent, PopupWindowContainer.PopupIDs id, string title, string message, string button)
     {
         var go = Ui(id.ToString(), parent);
         var window = go.AddComponent<PopupWindowContainer>();
@@ -842,11 +853,12 @@ public static class Scene
         window.title = Label(go.transform, "Title", title);
         window.message = Label(go.transform, "Message", message);
         var positive = Ui("PositiveButton", go.transform);
-        positive.AddComponent<Button>();
+        var click = positive.AddComponent<Button>();
         window.positiveButtonLabel = Label(positive.transform, "Label", button);
         if (!PopupWindowUI.OneButtonWindows.Contains(id))
             Ui("NegativeButton", go.transform).AddComponent<Button>();
         window.image = Ui("Image", go.transform).AddComponent<Image>();
+        return click;
     }
 
     // ---------------------------------------------------------------- after the assets are wired

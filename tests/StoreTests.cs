@@ -45,16 +45,18 @@ public class StoreTests : GameScene, IDisposable
     [Fact]
     public void StoreShowsPricesAndAnUnpaidPurchaseFails()
     {
+        HtrStore.S_FppShown = true;
         var store = Do("call PanelManager.SwitchToScreen MainMenu Store", "show");
         Assert.Contains("DoubleXpPrice: Unavailable", store);
         Assert.Contains("BoxPrice3: Unavailable", store);
 
-        var failed = Do("call PurchaserNotifier.PurchaseProduct Box_5", "wait 0.1", "show");
+        var failed = Do("call NoAdsButton:Button.Click", "wait 0.1", "show");
         Assert.Contains("popup Title: Purchase Failed", failed);
         Assert.Equal(0, PendingBoxes);
         Assert.False(HtrStore.S_NoAdsBought);
 
-        Assert.Contains("popup Title: Starter Pack", Do("call PopupWindowUI.PositiveButton", "call PurchaserNotifier.OpenFpp", "show"));
+        Assert.Contains("popup Title: Starter Pack", Do("call PositiveButton:Button.Click", "call FppButton:Button.Click", "show"));
+        Assert.Contains("popup Title: Purchase Failed", Do("call PositiveButton:Button.Click", "wait 0.1", "show"));
     }
 
     [Fact]
