@@ -89,8 +89,8 @@ public class TextField : UiHookup<TextField.DataField, Text, string>
             registeredFields[field.type].RemoveWhere(t => !t);
             registered.RemoveAt(i);
         }
-        UpdateUiElement(DataField.PlayerLevel, HtrGame.S_Level.ToString());
-        UpdateUiElement(DataField.PrevPlayerLevel, (HtrGame.S_Level - 1).ToString());
+        // Assigning the level to itself pushes it and the previous level, as a level-up does.
+        HtrGame.S_Level = HtrGame.S_Level;
         UpdateUiElement(DataField.HighScore, string.Format("{0:n0}", HtrGame.S_HighScore));
     }
 
