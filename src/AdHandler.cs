@@ -190,6 +190,13 @@ public class AdHandler : MonoSingleton<AdHandler>
         }
         else
         {
+            // With no ad to show, the offer's pause ends when the message is closed.
+            if (!HZIncentivizedAd.IsAvailable())
+            {
+                PopupWindowUI.instance.PopupOrQueue(new PopupMessageBase.PopupInfo("Sorry", null, "Ad not currently available", string.Empty, PopupWindowContainer.PopupIDs.SingleOption, () => { HtrGame.Paused = false; }, null));
+                return;
+            }
+
             AdActive = true;
 
             HtrGame.Paused = true;
@@ -414,6 +421,7 @@ public class AdHandler : MonoSingleton<AdHandler>
 
                 Debug.Log("OnRewardAdComplete: " + (OnRewardAdComplete != null));
                 AudioController.SetGlobalVolume(1f);
+                AdActive = false;
 
                 if (OnRewardAdComplete != null)
                 {

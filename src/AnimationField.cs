@@ -36,9 +36,10 @@ public class AnimationField : UiHookup<AnimationField.DataField, Animator, strin
     }
 
     /// <summary>
-    /// Clearing anim lets the next OnEnable register again.
+    /// Unregisters only when destroyed: a field hidden by HideField stays registered, so ShowField
+    /// and UpdateField still reach it.
     /// </summary>
-    void OnDisable()
+    void OnDestroy()
     {
         if (anim)
         {

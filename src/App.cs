@@ -102,11 +102,12 @@ public class App : MonoSingleton<App>
 
     void UpdateFPS()
     {
-        m_timeLeft -= Time.deltaTime;
+        // The interval runs on real time, so it also ends while the game is paused.
+        m_timeLeft -= Time.unscaledDeltaTime;
         // Each frame adds timeScale/deltaTime, and the interval averages these values. Three
         // frames of 0.02 s at timeScale 1 each add 50, averaging 50 FPS. A timeScale of 0 reads as
         // 0.
-        m_accum += Time.timeScale / Time.deltaTime;
+        m_accum += Time.deltaTime > 0 ? Time.timeScale / Time.deltaTime : 0;
         ++m_frames;
 
         // Interval ended - update GUI text and start new interval

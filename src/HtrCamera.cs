@@ -142,9 +142,9 @@ public class HtrCamera : MonoSingleton<HtrCamera>
     }
 
     public void SetGarageGameTransitionPosition(float t) {
-        // Garage offset is in world space but the target is mapped into pivot space through the
-        // inverse pivot rotation, so the blend lands where LateUpdate will later place the camera.
-        transform.localPosition = Vector3.Lerp(garageFinalPos, Quaternion.Inverse(pivot.rotation) * inGamePosition, transitionCurve.Evaluate(t));
+        // Both ends are local to the pivot, so the blend lands where LateUpdate will later place the
+        // camera.
+        transform.localPosition = Vector3.Lerp(garageFinalPos, inGamePosition, transitionCurve.Evaluate(t));
         transform.rotation = Quaternion.Lerp(garageFinalRot, Quaternion.Euler(inGameRotation), transitionCurve.Evaluate(t));
     }
 

@@ -83,6 +83,7 @@ public class HtrEnvironment : MonoSingleton<HtrEnvironment>
     public void Reset(int startIndex = 0)
     {
         if (transitionIe != null) StopCoroutine(transitionIe);
+        transitioning = false;
 
         // Keeping prevEnvI in step with the start index keeps index tracking consistent after a
         // reset. prevEnv itself is not changed.
@@ -149,9 +150,8 @@ public class HtrEnvironment : MonoSingleton<HtrEnvironment>
             //Uses the score to find the next usable index.
             // But it can be forced to transition too.
             while (UI_HUD.Score >= environments[nextEnvI].scoreToProgress && nextEnvI < environments.Length - 1) nextEnvI++;
-            // A forced step adds one after the clamp, so forcing while already on the last
-            // environment gives an index equal to the array length.
-            if (force) nextEnvI++;
+            // A forced step adds one, but never past the last environment.
+            if (force && nextEnvI < environments.Length - 1) nextEnvI++;
 
             if (prevEnvI != nextEnvI) Transition(nextEnvI);
         }
@@ -242,13 +242,11 @@ public class HtrEnvironment : MonoSingleton<HtrEnvironment>
     private void FinishTransition()
     {
         SetColors(1);
+        // Cleared before CheckTransition, so a new blend that it starts keeps its own flag.
+        transitioning = false;
         // Runs after the blend is complete, so a score that passed several thresholds during the
         // blend moves on to the next environment straight away.
         CheckTransition();
-        // Cleared after CheckTransition. If CheckTransition starts a new blend, this line clears
-        // the flag that the new blend had just set, and Update goes back to writing the follow
-        // line colour.
-        transitioning = false;
     }
 
     /// <summary>

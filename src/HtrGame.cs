@@ -555,7 +555,7 @@ public class HtrGame : MonoSingleton<HtrGame>
         Player.Reset(!firstRound);
         if (!firstRound)
         {
-            HtrLevel.Inst.Reset(true, 0, false);
+            HtrLevel.Inst.Reset(true, 0, challengeMode);
         }
         else
         {

@@ -143,12 +143,12 @@ public class HtrGatcha : MonoSingleton<HtrGatcha>
                 if (S_CurrentForcedCarReward < RemoteSync.CarUnlockLevels.Count && HtrGame.S_Level == RemoteSync.CarUnlockLevels[S_CurrentForcedCarReward])
                     S_CurrentForcedCarReward++;            
 
-                // A forced car owed but not yet given is paid out only from a Free box.
-                if (S_CurrentForcedCarReward > S_ForcedCarRewardsAwarded && currentBoxType == BoxType.Free)
+                // A forced car owed but not yet given is paid out only from a Free box, and only
+                // while a car is left to give; else the box rolls as usual.
+                if (S_CurrentForcedCarReward > S_ForcedCarRewardsAwarded && currentBoxType == BoxType.Free && (result = GetCar()) != null)
                 {
                     S_ForcedCarRewardsAwarded++;
                     isCar = true;
-                    result = GetCar();
                     UI_Unlock.reRollingBlocked = true;
                 }
                 else
@@ -158,10 +158,10 @@ public class HtrGatcha : MonoSingleton<HtrGatcha>
                     shuffledItems = new List<HtrInventory.Item>(HtrInventory.ItemLookup.Values).Shuffled();
                     var slotProbabilities = new List<float>(SlotProbabilities);
 
-                    // A Free box gets no car slot until the box count passes the last car unlock
-                    // level; NoCar boxes never do. Index 0 is the car slot, so the other slot
+                    // A Free box gets no car slot until the player's level passes the last car
+                    // unlock level; NoCar boxes never do. Index 0 is the car slot, so the other slot
                     // weights move up by one.
-                    if (currentBoxType != BoxType.Free || S_BoxesUnlocked > RemoteSync.CarUnlockLevels.Last())
+                    if (currentBoxType != BoxType.Free || HtrGame.S_Level > RemoteSync.CarUnlockLevels.Last())
                     {
                         if (currentBoxType != BoxType.NoCar)
                         {

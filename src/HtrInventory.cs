@@ -620,8 +620,8 @@ public class HtrInventory : MonoSingleton<HtrInventory> {
 			}
 
 			var speedEntry = line[(int)ItemField.SpeedMultiplier];
-			// A blank or unparsable speed counts as 1, a neutral factor. Extra time falls back to
-			// 0 and score to 1 below.
+			// A blank or unparsable speed counts as 1, a neutral factor. Extra time and score,
+			// which add up, fall back to 0 below.
 			if (!float.TryParse(speedEntry, out item.speedMultiplier)) {
 				item.speedMultiplier = 1;
 			}
@@ -638,7 +638,7 @@ public class HtrInventory : MonoSingleton<HtrInventory> {
 
 			var multiEntry = line[(int)ItemField.ScoreMultiplier];
 			if (!float.TryParse(multiEntry, out item.scoreMultiplier)) {
-				item.scoreMultiplier = 1;
+				item.scoreMultiplier = 0;
 			}
 			minScoreMultipliers[(int)item.slot] = Mathf.Min(minScoreMultipliers[(int)item.slot], item.scoreMultiplier);
 			maxScoreMultipliers[(int)item.slot] = Mathf.Max(maxScoreMultipliers[(int)item.slot], item.scoreMultiplier);
@@ -758,16 +758,18 @@ public class HtrInventory : MonoSingleton<HtrInventory> {
 			S_DefaultsAssigned = true;
 		}
 
-		// Slot arrays are indexed by SlotType; taking the product up to Length - 2 appears to
-		// leave out the trailing None slot. Slots with no rows keep their initial values: Infinity
-		// for minima, zero for maxima.
+		// Slot arrays are indexed by SlotType; taking the product up to Length - 2 leaves out the
+		// trailing None slot. The sums, like the bonuses they bound, add up every slot, so the
+		// None slot, which has no rows, counts as adding nothing. Other slots with no rows keep
+		// their initial values: Infinity for minima, zero for maxima.
+		minExtraTimes[(int)SlotType.None] = minScoreMultipliers[(int)SlotType.None] = 0;
 		MinSpeedMultiplier = CustUtils.ProductTo(minSpeedMultipliers, minSpeedMultipliers.Length - 2, null);
 		MinExtraTime = CustUtils.Sum(minExtraTimes);
-		MinScoreMultiplier = CustUtils.ProductTo(minScoreMultipliers, minScoreMultipliers.Length - 2, null);
+		MinScoreMultiplier = CustUtils.Sum(minScoreMultipliers);
 
 		MaxSpeedMultiplier = CustUtils.ProductTo(maxSpeedMultipliers, maxSpeedMultipliers.Length - 2, null);
 		MaxExtraTime = CustUtils.Sum(maxExtraTimes);
-		MaxScoreMultiplier = CustUtils.ProductTo(maxScoreMultipliers, maxScoreMultipliers.Length - 2, null);
+		MaxScoreMultiplier = CustUtils.Sum(maxScoreMultipliers);
 		if (MonoSingleton<HtrDebug>.Inst.log) {
 			Debug.Log("SPEED MULTIPLIER - min: " + MinSpeedMultiplier + "x, max: " + MaxSpeedMultiplier + "x");
 			Debug.Log("TRIGGER SIZE - min: " + MinExtraTime + ", max: " + MaxExtraTime + "");

@@ -64,13 +64,12 @@ public class HtrLevel : MonoSingleton<HtrLevel>
     private bool m_pickedFromShortpool;
 
     /// <summary>
-    /// Stops any pending track switch first, so a delayed CycleTracks from the old road cannot
+    /// Stops every pending track switch first, so a delayed CycleTracks from the old road cannot
     /// remove pieces from the new one.
     /// </summary>
     public void Reset(bool resetPosition, int startStraightTracks = 0, bool isChallengeMode = false)
     {
-        if (trackSwitchIe != null)
-            StopCoroutine(trackSwitchIe);
+        StopAllCoroutines();
         if (resetPosition)
         {
             transform.position = Vector3.zero;
@@ -96,9 +95,7 @@ public class HtrLevel : MonoSingleton<HtrLevel>
         this.startStraightTracks = startStraightTracks;
         endTracks = 0;
         if (finishLineInstance) Destroy(finishLineInstance);
-        // Challenge mode is only ever switched on here, never off, so a later non-challenge Reset
-        // keeps the previous value.
-        if (isChallengeMode) challengeMode = true;
+        challengeMode = isChallengeMode;
         // Builds synchronously until numEndTracks end pieces exist; if no end piece is ever
         // returned this loop never exits.
         FillLevel();
@@ -274,9 +271,9 @@ public class HtrLevel : MonoSingleton<HtrLevel>
         if (!HtrNuf.S_NufCompleted && nufProgressionIndex < nufTracks.Length)
         {
             // Laying the last tutorial piece restarts the difficulty progression from its first
-            // entry.
+            // entry: one before it, as AddTrack steps the index on after this piece.
             if (nufProgressionIndex == nufTracks.Length - 1)
-                progressionIndex = 0;
+                progressionIndex = -1;
             return nufTracks[nufProgressionIndex++];
         }
 

@@ -811,9 +811,8 @@ public class HtrPlayer : MonoBehaviour
         // over-drift.
         maxDriftOut = drift;
         StartCoroutine(driftIe = CustUtils.TimerLoop(HtrHandling.Inst.driftInTime, SetDriftBack, NoDrift, true));
+        // The common stop also plays the ping.
         StopCommonDriftEffects();
-
-        AudioController.Play("Ping");
 
         // Only ratings 0 and 1 are produced here. Case 2 is reachable only if rating is set
         // elsewhere, and it indexes driftEndPfx and the shake arrays in the same way.
@@ -1058,7 +1057,8 @@ public class HtrPlayer : MonoBehaviour
 
     public void ApplyDecal(Material mat)
     {
-        decalRenderer.enabled = mat;
+        if (decalRenderer)
+            decalRenderer.enabled = mat;
         if (mat && decalRenderer)
             decalRenderer.material = mat;
     }

@@ -20,6 +20,7 @@ public class HtrTrailer : MonoSingleton<HtrTrailer> {
     public static bool Active { get { return MonoSingleton<HtrDebug>.Inst.trailerMode || HtrGame.CurrentState == HtrGame.State.Trailer; } }
 
     IEnumerator trailerRandomiseIe;
+    IEnumerator trailerCarRandomiseIe;
 
     /// <summary>
     /// Dresses the current car with random items; a colour scheme fixes the paint and gives tint
@@ -73,9 +74,10 @@ public class HtrTrailer : MonoSingleton<HtrTrailer> {
     {
         if (trailerRandomiseIe != null)
             StopCoroutine(trailerRandomiseIe);
-        // Both loops are stored in the same field, so only the environment loop is stopped by the
-        // next call; the car loop keeps running.
-        StartCoroutine(trailerRandomiseIe = CustUtils.RepeatIntervalTilCondition(trailerCarRandomiseInterval, null, () => {
+        if (trailerCarRandomiseIe != null)
+            StopCoroutine(trailerCarRandomiseIe);
+        // Each loop has its own field, so the next call stops both.
+        StartCoroutine(trailerCarRandomiseIe = CustUtils.RepeatIntervalTilCondition(trailerCarRandomiseInterval, null, () => {
             RandomiseCar(GetNextColorScheme());
         }, null, false));
         StartCoroutine(trailerRandomiseIe = CustUtils.RepeatIntervalTilCondition(trailerEnvironmentCycleInterval, null, MonoSingleton<HtrEnvironment>.Inst.TransitionToNext, null, false));

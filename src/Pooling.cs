@@ -35,6 +35,7 @@ public class Pooling : MonoBehaviour {
     {
         public Transform t;
         public float lastInstantiatedTime;
+        public bool handedOut;
 
         public PooledObject() { }
     }
@@ -151,17 +152,23 @@ public class Pooling : MonoBehaviour {
         if (parent != null && position == null)
             position = parent.position;
 
+        // A copy handed out for the first time gets its real Awake and Start from the engine.
+        bool reused = pools[prefab][index].handedOut;
+        pools[prefab][index].handedOut = true;
         pools[prefab][index].t.gameObject.SetActive(true);
 
         pools[prefab][index].t.SetParent(parent);
         pools[prefab][index].t.position = position.HasValue ? position.Value : Vector3.zero;
-        pools[prefab][index].t.rotation = rotation.HasValue ? rotation.Value : pools[prefab][index].t.rotation;
+        pools[prefab][index].t.rotation = rotation.HasValue ? rotation.Value : prefab.transform.rotation;
         pools[prefab][index].t.localScale = scale.HasValue ? scale.Value : prefab.transform.localScale;
         // Awake and Start are sent again by message so a reused object sets itself up as if new;
         // Start is skipped if Awake turned the object off.
-        pools[prefab][index].t.gameObject.BroadcastMessage("Awake", options: SendMessageOptions.DontRequireReceiver);
-        if (pools[prefab][index].t.gameObject.activeSelf)
-            pools[prefab][index].t.gameObject.BroadcastMessage("Start", options: SendMessageOptions.DontRequireReceiver);
+        if (reused)
+        {
+            pools[prefab][index].t.gameObject.BroadcastMessage("Awake", options: SendMessageOptions.DontRequireReceiver);
+            if (pools[prefab][index].t.gameObject.activeSelf)
+                pools[prefab][index].t.gameObject.BroadcastMessage("Start", options: SendMessageOptions.DontRequireReceiver);
+        }
 
         pools[prefab][index].lastInstantiatedTime = Time.time;
 

@@ -43,11 +43,16 @@ public class Region : MonoBehaviour
                 "https://youtu.be/NhWg7AQLI_8",     // Chile
                 "https://youtu.be/NhWg7AQLI_8",     // Colombia
                 "https://youtu.be/NhWg7AQLI_8",     // Panama
-                "https://youtu.be/NhWg7AQLI_8"     // Puerto Rico
+                "https://youtu.be/NhWg7AQLI_8",     // Puerto Rico
+                "https://youtu.be/NhWg7AQLI_8",     // Uruguay
+                "https://youtu.be/NhWg7AQLI_8",     // Venezuela
+                "https://youtu.be/NhWg7AQLI_8"     // Peru
 
 	};
 
+    // One entry a region, in ERegion's order; Canada and Switzerland have the main site.
     private readonly string[] VisitWebsiteStrings = {"http://movie-site.example",
+                "http://movie-site.example",
                 "http://movie-site.example",
                 "http://www.movie-site-au.example",
                 "https://www.studio-uk.example/movies/feature",
@@ -66,6 +71,8 @@ public class Region : MonoBehaviour
                 "http://www.movie-site-nl.example",
                 "http://www.studio-it.example/speciali/feature/",
                 "http://www.movie-site-ru.example",
+                "http://movie-site.example",
+                "http://www.movie-site-asia.example",
                 "http://www.movie-site-asia.example",
                 "http://www.movie-site-latam.example/",
                 "http://www.movie-site-latam.example/",
@@ -122,7 +129,8 @@ public class Region : MonoBehaviour
     {
         Debug.Log("regiondetectionstarted"); 
         instance = this;
-        GetAndroidRegion();
+        // Without the Android bridge (iOS, the editor) the region saved before stands.
+        try { GetAndroidRegion(); } catch (System.Exception) { }
         DetermineRegion();
     }
 

@@ -125,6 +125,7 @@ public class UI_EOR : MonoBehaviour
     {
         paused = false;
         leveledUp = false;
+        skip = false;
         PanelManager.Instance.SwitchToScreen(PanelID.HUD, PanelID.EOR);
         MonoSingleton<Leaderboards>.Inst.PostScore(UI_HUD.Score);
 
@@ -137,13 +138,12 @@ public class UI_EOR : MonoBehaviour
         playerXpSlider.value = xpFillWeight.Evaluate(HtrGame.LevelProgress);
         initPlayerXp = HtrGame.S_Xp;
         // Before any box is unlocked, the player gain is capped at what remains to the next level,
-        // so at most one level-up can happen. After that the boost is applied a second time here.
-        // For example, a reward of 100 already scaled by 2 becomes 200.
-        HtrGame.S_Xp += (int)(HtrGatcha.S_BoxesUnlocked == 0 ? Mathf.Min(xpReward, HtrGame.CurrentXpToLevel) : xpReward * upgradeBoost);
+        // so at most one level-up can happen. After that the whole boosted reward is added.
+        HtrGame.S_Xp += (int)(HtrGatcha.S_BoxesUnlocked == 0 ? Mathf.Min(xpReward, HtrGame.CurrentXpToLevel) : xpReward);
 
         carXpSlider.value = xpFillWeight.Evaluate(HtrInventory.S_SelectedCar.LevelProgress);
         initCarXp = HtrInventory.S_SelectedCar.S_Xp;
-        // The car receives the reward with the boost applied only once, unlike the player.
+        // The car receives the same boosted reward.
         HtrInventory.S_SelectedCar.S_Xp += xpReward;
 
         SpawnCar();
@@ -223,9 +223,9 @@ public class UI_EOR : MonoBehaviour
             }
         }
 
-        // This is the first tap-to-continue prompt. Its flag is also set again later, so the later
-        // in-game prompt at the end of the sequence does not show in the same run.
-        if (!S_LevelUpNufCompleted)
+        // This is the first tap-to-continue prompt, the experience tutorial. The level-up prompt
+        // at the end of the sequence has a flag of its own.
+        if (!S_XpNufCompleted)
         {
             HtrNuf.Continue = false;
             PopupWindowUI.instance.PopupOrQueue(new PopupMessageBase.PopupInfo(string.Empty, null, null, string.Empty, PopupWindowContainer.PopupIDs.TapToContinue, () => { HtrNuf.Continue = true; }, null));
@@ -234,7 +234,7 @@ public class UI_EOR : MonoBehaviour
                 yield return null;
             }
 
-            S_LevelUpNufCompleted = true;
+            S_XpNufCompleted = true;
             TutorialManager.AdvanceTutorial();
 
             yield return StartCoroutine(CustUtils.Delay(eorInterval, null, null, () => skip));
@@ -330,8 +330,7 @@ public class UI_EOR : MonoBehaviour
             }
         }
 
-        // Because the earlier prompt already sets S_LevelUpNufCompleted, this branch runs only if
-        // that flag is cleared elsewhere while the sequence is running.
+        // The level-up tutorial prompt, shown once.
         if (!S_LevelUpNufCompleted && !MonoSingleton<HtrDebug>.Inst.disableFtue)
         {
             yield return new WaitForSeconds(eorInterval);

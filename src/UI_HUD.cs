@@ -118,7 +118,7 @@ public class UI_HUD : MonoBehaviour
         driftScore = 0;
         Score = 0;
         HiScore = false;
-        tenSecWarning = false;
+        tenSecWarning = thirtySecWarning = fiveSecWarning = fourSecWarning = threeSecWarning = twoSecWarning = oneSecWarning = false;
 		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.FullScore, "0");
         UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.HighScore, string.Format("{0:n0}", HtrGame.S_HighScore));
 		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.Combo, "");
@@ -138,9 +138,12 @@ public class UI_HUD : MonoBehaviour
             return;
         
         // Stops the running tick-up before prevScore is overwritten, so two coroutines never fight
-        // over the FullScore text.
+        // over the FullScore text. A drift's runs on this object, a tap's on HtrGame's.
         if(scoreTickIe != null)
+        {
             StopCoroutine(scoreTickIe);
+            MonoSingleton<HtrGame>.Inst.StopCoroutine(scoreTickIe);
+        }
 		tickerScoreAnim.Play("Popup", 0, 0f);
         tickerScoreText.text = "+"+(int)addedScore;
         // The tap ticker hides itself after 0.3 s, while a drift ticker waits for DriftEnd.
@@ -153,7 +156,7 @@ public class UI_HUD : MonoBehaviour
 		Score += (int)addedScore;
 		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.FullScore, Score.ToString());
 		// Runs on HtrGame's object, not this one, so it keeps going if the HUD is disabled.
-		// StopCoroutine on this component in DriftEnd won't stop it.
+		// DriftEnd and the next tap stop it there.
 		MonoSingleton<HtrGame>.Inst.StartCoroutine(scoreTickIe = CustUtils.TimerLoop(fullScoreTickUpTime, TickUpScore, TickUpScoreEnd, false));
     }
 
@@ -174,12 +177,19 @@ public class UI_HUD : MonoBehaviour
 
     public void DriftEnd(bool jump = false)
     {        
-        // An empty drift (zero or negative score) ends silently, and the ticker stays up.
+        // An empty drift (zero or negative score) adds nothing, and the ticker stays up; its tick
+        // loop stops all the same.
         if(driftScore <= 0 || !gameObject.activeSelf)
+        {
+            AudioController.Stop("Score_Tick_Loop");
             return;
+        }
         
         if(scoreTickIe != null)
+        {
             StopCoroutine(scoreTickIe);
+            MonoSingleton<HtrGame>.Inst.StopCoroutine(scoreTickIe);
+        }
         prevScore = Score;
 
         AudioController.Stop("Score_Tick_Loop");

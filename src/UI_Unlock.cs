@@ -378,10 +378,11 @@ public class UI_Unlock : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets the code InitUnlock will show, bypassing the gatcha draw.
+    /// Sets the code InitUnlock will show, and whether it is a car, bypassing the gatcha draw.
     /// </summary>
     public void SetChallengeReward(string code)
     {
         RewardCode = code;
+        isCar = HtrInventory.CarLookup.ContainsKey(code);
     }
 }

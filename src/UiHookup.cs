@@ -53,12 +53,16 @@ public abstract class UiHookup<DataField, FieldType, DataType> : MonoBehaviour w
     }
 
     /// <summary>
-    /// Only the update listener is removed; hide and show listeners and the registered field stay
-    /// in place.
+    /// Removes the update, hide and show listeners, and drops from the id's set the fields of this
+    /// hookup's object and the destroyed ones.
     /// </summary>
     public static void UnRegisterDisplayField(UiHookup<DataField, FieldType, DataType> field, DataField type)
     {
         GetUpdateEvent(type).RemoveListener(field.UpdateField);
+        GetHideEvent(type).RemoveListener(field.HideField);
+        GetShowEvent(type).RemoveListener(field.ShowField);
+        if (registeredFields != null && registeredFields.ContainsKey(type))
+            registeredFields[type].RemoveWhere(f => f is Component c && (!c || (field && c.gameObject == field.gameObject)));
     }
 
     public static void UpdateUiElement(DataField type, DataType value)
@@ -67,12 +71,11 @@ public abstract class UiHookup<DataField, FieldType, DataType> : MonoBehaviour w
     }
 
     /// <summary>
-    /// Returns an empty set before any registration, but an id never registered after that throws
-    /// KeyNotFoundException from the dictionary lookup.
+    /// Returns an empty set for an id that has never been registered.
     /// </summary>
     public static HashSet<FieldType> GetUiElement(DataField type)
     {
-        if(registeredFields == null)
+        if(registeredFields == null || !registeredFields.ContainsKey(type))
         {
             return new HashSet<FieldType>();
         }
@@ -92,7 +95,7 @@ public abstract class UiHookup<DataField, FieldType, DataType> : MonoBehaviour w
             return;
         foreach (var item in fieldSet)
         {
-            if(item != null)
+            if(item is UnityEngine.Object unityItem ? (bool)unityItem : item != null)
                 action(item);
         }
     }

@@ -35,7 +35,10 @@ public class VOHandler : MonoSingleton<VOHandler>
         //Handle Volatile
         Playing = true;
 
-        // Playing clears after cooldownSeconds, regardless of clip length.
+        // Playing clears after cooldownSeconds, regardless of clip length; an earlier line's
+        // cooldown is stopped, so it cannot clear it early.
+        if (cooldownCoroutine != null)
+            StopCoroutine(cooldownCoroutine);
         StartCoroutine(cooldownCoroutine = CustUtils.Delay(cooldownSeconds, () =>
          {
              Playing = false;

@@ -199,6 +199,10 @@ public class GarageTests : GameScene
         Assert.Equal("B05", UI_Unlock.RewardCode);
         Claim();
         Do("wait 6", "call PopupWindowUI.PositiveButton", "wait 3");
+        // The level-up tutorial prompt, then the garage's.
+        Assert.Contains("Tutorial: LEVEL UP YOUR PROFILE TO WIN LOOT BOXES", Do("show"));
+        Do("hold", "release", "wait 3");
+        Assert.True(UI_EOR.S_LevelUpNufCompleted);
         Assert.Contains("Tutorial: ENTER THE GARAGE", Do("show"));
         Do("hold", "release", "wait 3");
         Assert.True(UI_Garage.S_ShowGarageNuf);

@@ -78,11 +78,16 @@ public class RoundTests : GameScene
         // The back key answers the one-button popups as their button does, and the results finish.
         Do("key Escape");
         Assert.Contains("PlayerLevel: 2", WaitFor("panels: EOR, PlayerLevelUp", 0.5f));
-        Assert.True(UI_EOR.S_LevelUpNufCompleted);
+        Assert.True(UI_EOR.S_XpNufCompleted);
         WaitFor("panels: EOR, Unlock", 0.5f);
         Do("call UI_Unlock.OpenCrate", "wait 3", "call UI_Unlock.ClaimReward");
         WaitFor("popup Title: Loot Box!", 0.5f);
-        Do("key Escape", "wait 3", "hold", "release", "wait 1");
+        // Then the level-up tutorial prompt and the garage's, each answered by a tap.
+        Do("key Escape");
+        WaitFor("Tutorial: LEVEL UP YOUR PROFILE TO WIN LOOT BOXES", 0.5f);
+        Do("hold", "release");
+        WaitFor("Tutorial: ENTER THE GARAGE", 0.5f);
+        Do("hold", "release", "wait 1");
         Assert.Contains("state: Garage", Do("call UI_EOR.TransitionToGarage", "wait 1", "show"));
     }
 
