@@ -150,6 +150,11 @@ public class GarageTests : GameScene
         HtrGatcha.AddPendingBox(Box.NoCar);
         Assert.Contains("popup Title: Starter Pack", Do("call PopupWindowUI.NegativeButton", "call HtrGatcha.OpenBoxes") + Claim());
         Assert.True(HtrStore.S_FppShown);
+
+        // A challenge's car set as the reward after an item's draw opens as a car.
+        UI_Unlock.Inst.SetChallengeReward("C02");
+        UI_Unlock.Inst.InitUnlock();
+        Assert.True(HtrInventory.CarLookup["C02"].S_Unlocked);
     }
 
     [Fact]
@@ -258,10 +263,16 @@ public class GarageTests : GameScene
         Weights(1, 0, 0, 0, 0, 0, 0);
         Assert.Equal(new[] { "P01", "P02", "P03", "P04", "P05", "P06", "" }, Enumerable.Range(0, 7).Select(_ => Draw(Box.NoCar)));
 
-        // No slot weighs: a Free box early on has no car slot, a Paid box has.
+        // No slot weighs: a Free box early on has no car slot, a Paid box has, and so has a Free
+        // box once the player's level is past the last forced car's, however few boxes are open.
         Weights(0, 0, 0, 0, 0, 0, 0);
         Assert.Equal("", Draw(Box.Free));
         Assert.Equal("C01 car", Draw(Box.Paid));
+        HtrGame.S_Level = RemoteSync.CarUnlockLevels.Last() + 1;
+        HtrGatcha.S_CurrentCarUnlock = 0;
+        Assert.Equal("C01 car", Draw(Box.Free));
+        HtrGame.S_Level = 1;
+        UI_Unlock.ShowRateMe = UI_Unlock.ShowFpp = false; // a static the draw at that level raised
 
         // Only decals (no car left to give): the box sets the rarity to start from, falling back to lower ones.
         Do("set HtrDebug.unlockAllCars true");
@@ -312,6 +323,41 @@ public class GarageTests : GameScene
         Do("call UI_MainMenu.TransitionToGarage", "call RimsButton:Button.Click");
         Assert.True(Tile("Spoke").Equipped);
         Assert.False(Tile("Classic").Equipped);
+    }
+
+    [Fact]
+    public void StatSlidersSpanTheInventorysRangeAndACarWithNoDecalRendererTakesADecal()
+    {
+        // The starter car with its default parts has the least of every bonus: each slider starts.
+        var inventory = HtrInventory.Inst;
+        Assert.Equal(0.1f, inventory.GetTimeSliderValue(HtrInventory.ExtraTime), 3);
+        Assert.Equal(0.1f, inventory.GetFlairSliderValue(HtrInventory.ScoreMultiplier), 3);
+        Assert.InRange(inventory.GetSpeedSliderValue(HtrInventory.SpeedMultiplier), 0.1f, 1f);
+        Assert.True(HtrInventory.MaxScoreMultiplier > HtrInventory.MinScoreMultiplier);
+        Assert.Equal(1f, inventory.GetFlairSliderValue(HtrInventory.MaxScoreMultiplier), 3);
+
+        typeof(HtrPlayer).GetField("decalRenderer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(HtrGame.Player, null);
+        HtrGame.Player.ApplyDecal(new Material(Shader.Find("Standard")));
+    }
+
+    class StartCounter : MonoBehaviour
+    {
+        public int starts;
+        void Start() { starts++; }
+    }
+
+    [Fact]
+    public void PooledCopiesStartOnceEachTimeTheyAreHandedOut()
+    {
+        var prefab = EngineHost.CreatePrefab("Counted");
+        prefab.AddComponent<StartCounter>();
+        var copy = Pooling.Instantiate(prefab);
+        Do("wait 0.1");
+        Assert.Equal(1, copy.GetComponent<StartCounter>().starts);
+        Pooling.Destroy(copy.gameObject);
+        Assert.Same(copy, Pooling.Instantiate(prefab));
+        Do("wait 0.1");
+        Assert.Equal(2, copy.GetComponent<StartCounter>().starts);
     }
 
     [Fact]

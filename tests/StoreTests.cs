@@ -166,6 +166,14 @@ public class StoreTests : GameScene, IDisposable
         var menu = Do("call PopupWindowUI.PositiveButton", "call PanelManager.SwitchToScreen MainMenu Store", "call PanelManager.SwitchToScreen Store MainMenu", "show");
         Assert.DoesNotContain("XpBoostButton", menu);
         Assert.False(HtrGame.Paused);
+
+        // An offer accepted with no ad loaded says so, and closing the message ends its pause.
+        Assert.Contains("popup Message: Ad not currently available", Do("call UI_DoubleXP.AdWatchOfferTimeBoost", "call PopupWindowUI.PositiveButton", "show"));
+        Assert.True(HtrGame.Paused);
+        Do("call PopupWindowUI.PositiveButton");
+        Assert.False(HtrGame.Paused);
+        Assert.False(AdHandler.AdActive);
+        Assert.Equal(1f, AudioController.GlobalVolume);
     }
 
     [Fact]
@@ -191,6 +199,16 @@ public class StoreTests : GameScene, IDisposable
         Assert.Matches(@"XpBoostTimer: 9:5\d", Do("call PopupWindowUI.PositiveButton", "wait 1", "show"));
         Assert.Equal(1.5f, UI_DoubleXP.XpMultiplier);
         Assert.Contains("XpMultiplier: 1.5", RaceToResults());
+
+        // Once a box has been opened the player's gain is not capped, and it takes the boost once,
+        // as the car's does.
+        HtrGatcha.S_BoxesUnlocked = 5;
+        int xp = HtrGame.S_Xp, carXp = HtrInventory.S_SelectedCar.S_Xp;
+        Do("call UI_EOR.RestartGame", "wait 1");
+        for (int i = 0; i < 600 && !PanelManager.Instance.IsScreenEnabled(PanelID.EOR); i++)
+            Do("wait 0.1");
+        Assert.True(HtrInventory.S_SelectedCar.S_Xp > carXp);
+        Assert.Equal(HtrInventory.S_SelectedCar.S_Xp - carXp, HtrGame.S_Xp - xp);
     }
 
     [Fact]
