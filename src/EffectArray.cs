@@ -95,6 +95,10 @@ public class EffectArray : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The offset is recorded under every set that holds the trail, so entering any of them
+    /// brings it back, not only the set it left.
+    /// </summary>
     private void StoreOffsetData(int state, int trail, Transform t)
     {
         EffectArray.OriginalOffsetData originalOffsetData = new EffectArray.OriginalOffsetData();
@@ -106,11 +110,18 @@ public class EffectArray : MonoBehaviour
             // trails never left stays null.
             this.originalOffsets = new EffectArray.OriginalOffsetData[this.trailSets.Length][];
         }
-        if (this.originalOffsets[state] == null)
+        TrailRenderer trailRenderer = this.trailSets[state].trails[trail];
+        for (int s = 0; s < this.trailSets.Length; s++)
         {
-            this.originalOffsets[state] = new EffectArray.OriginalOffsetData[this.trailSets[state].trails.Count];
+            int index = this.trailSets[s].trails.IndexOf(trailRenderer);
+            if (index < 0)
+                continue;
+            if (this.originalOffsets[s] == null)
+            {
+                this.originalOffsets[s] = new EffectArray.OriginalOffsetData[this.trailSets[s].trails.Count];
+            }
+            this.originalOffsets[s][index] = originalOffsetData;
         }
-        this.originalOffsets[state][trail] = originalOffsetData;
     }
 
     private EffectArray.OriginalOffsetData GetOffsetData(int state, int trail)

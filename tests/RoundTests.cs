@@ -250,5 +250,63 @@ public class RoundTests : GameScene
             Assert.True(AudioController.IsPlaying(vo), vo);
         Assert.Equal(HtrGame.State.Eor, HtrGame.CurrentState);
         Assert.True(UI_HUD.won);
+
+        // The next round, started as the results' restart does, warns again.
+        AudioController.Stop("VO_5");
+        Do("wait 1.5");
+        HtrNuf.S_NufCompleted = true;
+        Do("set HtrDebug.autoPlay true");
+        PanelManager.Instance.SwitchToScreen(PanelID.EOR, PanelID.HUD);
+        HtrGame.Inst.RestartGame();
+        hud.StartTimer();
+        Do("wait 26");
+        Assert.True(AudioController.IsPlaying("VO_5"));
+
+        // A drift that scores nothing still stops its tick loop.
+        hud.DriftStart();
+        hud.DriftEnd();
+        Assert.False(AudioController.IsPlaying("Score_Tick_Loop"));
+    }
+
+    [Fact]
+    public void FollowEffectsBringEveryTrailBackToTheCar()
+    {
+        var effects = UnityEngine.Object.Instantiate(HtrGame.Inst.followEffectsPrefab).GetComponent<EffectArray>();
+        var combo = effects.GetComponentsInChildren<TrailRenderer>(true).Single(t => t.name.StartsWith("Trail_Combo"));
+        // The combo trail leaves with the bonus during a drift and comes back with the next bonus.
+        effects.SetState(EffectArray.TrailEffectState.ComboDrifting);
+        effects.SetState(EffectArray.TrailEffectState.Driving);
+        Assert.Null(combo.transform.parent);
+        effects.SetState(EffectArray.TrailEffectState.ComboDriving);
+        Assert.Same(effects.transform, combo.transform.parent);
+    }
+
+    [Fact]
+    public void ResetsLayANewRoadAndEnvironmentWithNothingLeftOver()
+    {
+        ReturningPlayer(1);
+        Do("call UI_MainMenu.TransitionToGame", "wait 1");
+
+        // Pieces passed just before the road is reset are not recycled from the new road.
+        HtrLevel.Inst.TrackFinished();
+        HtrLevel.Inst.TrackFinished();
+        HtrGame.Inst.TransitionToMainMenu();
+        Do("wait 0.1");
+        var road = UnityEngine.Object.FindObjectsOfType<HtrTrack>();
+        Do("wait 2");
+        Assert.Equal(road.OrderBy(t => t.GetInstanceID()), UnityEngine.Object.FindObjectsOfType<HtrTrack>().OrderBy(t => t.GetInstanceID()));
+
+        // A normal road after a challenge's is a normal one.
+        var challengeMode = typeof(HtrLevel).GetField("challengeMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        HtrLevel.Inst.Reset(true, 0, true);
+        Assert.True((bool)challengeMode.GetValue(HtrLevel.Inst));
+        HtrLevel.Inst.Reset(true, 0, false);
+        Assert.False((bool)challengeMode.GetValue(HtrLevel.Inst));
+
+        // A forced step on the last environment stays there.
+        var environment = HtrEnvironment.Inst;
+        environment.environmentIndex = environment.environments.Length - 1;
+        environment.CheckTransition(true);
+        Assert.Equal(environment.environments.Length - 1, environment.environmentIndex);
     }
 }
