@@ -193,11 +193,60 @@ public class SettingsTests : GameScene
             System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
             Do("call HtrGame.Reset", "wait 1");
             Assert.Equal(Region.ERegion.FR, Region.S_Region);
+            Assert.Equal("https://feature.studio-fr.example", Region.instance.visitWebsiteString);
+            // The last region has its links too.
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("es-PE");
+            Do("call HtrGame.Reset", "wait 1");
+            Assert.Equal("http://www.movie-site-latam.example/", Region.instance.visitWebsiteString);
+            Assert.Equal("https://youtu.be/NhWg7AQLI_8", Region.instance.viewTrailerString);
         }
         finally
         {
             System.Globalization.CultureInfo.CurrentCulture = culture;
         }
+    }
+
+    [Fact]
+    public void VoiceLinesKeepTheirCooldownAndHookupsReachOnlyLiveFields()
+    {
+        // A forced line's cooldown is its own: the interrupted line's does not end it early.
+        var vo = VOHandler.Inst;
+        vo.TriggerVO("VO_First", 2f);
+        Do("wait 1");
+        vo.TriggerVO("VO_Second", 2f, null, true);
+        Do("wait 1.5");
+        Assert.True(vo.Playing);
+        Do("wait 1");
+        Assert.False(vo.Playing);
+
+        // A gesture hidden and shown again is back, and still takes its triggers.
+        PanelManager.Instance.TurnOnScreenImmediately(PanelID.FTUE);
+        var hold = ((GameObject[])typeof(HtrNuf).GetField("nufGesturePanels", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(HtrNuf.Inst))[1];
+        hold.SetActive(true);
+        AnimationField.HideUiElement(AnimationField.DataField.GestureHold);
+        Assert.False(hold.activeSelf);
+        AnimationField.UpdateUiElement(AnimationField.DataField.GestureHold, "Pulse");
+        AnimationField.ShowUiElement(AnimationField.DataField.GestureHold);
+        Assert.True(hold.activeSelf);
+        Assert.Contains("Pulse", hold.GetComponent<Animator>().PlayedStates);
+        // Once destroyed, it is no longer shown.
+        AnimationField.HideUiElement(AnimationField.DataField.GestureHold);
+        Object.Destroy(hold);
+        Do("wait 0.1");
+        AnimationField.ShowUiElement(AnimationField.DataField.GestureHold);
+        Assert.False(hold.activeSelf);
+
+        // Actions reach the live texts of an id, none of a destroyed one, and an id never
+        // registered has none.
+        var field = Object.FindObjectsOfType<TextField>().First(f => f.type == TextField.DataField.FullScore);
+        Object.Destroy(field.gameObject);
+        Do("wait 0.1");
+        var reached = new System.Collections.Generic.List<UnityEngine.UI.Text>();
+        TextField.SendAction(TextField.DataField.FullScore, reached.Add);
+        Assert.NotEmpty(reached);
+        Assert.All(reached, text => Assert.True(text));
+        var unregistered = System.Enum.GetValues(typeof(TextField.DataField)).Cast<TextField.DataField>().First(id => !TextField.registeredFields.ContainsKey(id));
+        TextField.SendAction(unregistered, reached.Add);
     }
 
     [Fact]
