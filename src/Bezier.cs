@@ -36,10 +36,13 @@ public static class Bezier
     }
 
     /// <summary>
-    /// Fast, approximate spline length method.
+    /// Fast, approximate spline length method: the cubic segment is measured as the quadratic
+    /// through its end points that best matches it, in closed form.
     /// </summary>
     public static float GetLength(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
     {
+        p1 = (3 * (p1 + p2) - p0 - p3) / 4;
+        p2 = p3;
         if (p0 == p2)
         {
             if (p0 == p1)

@@ -70,6 +70,13 @@ public class GarageTests : GameScene
         Do("call UI_Garage.CloseGarage", "wait 1");
         Assert.Equal(HtrGame.State.MainMenu, HtrGame.CurrentState);
         Assert.Equal(Locator(CameraPositions.Overview), Garage.Inst.cameraTrans.position);
+
+        // The garage-to-game blend ends on the in-game offset, whichever way the car faces.
+        var camera = HtrCamera.Inst;
+        camera.transform.parent.rotation = Quaternion.Euler(0, 90, 0);
+        camera.StoreGarageFinalPositions();
+        camera.SetGarageGameTransitionPosition(1f);
+        Assert.True((camera.transform.localPosition - camera.inGamePosition).magnitude < 0.001f);
     }
 
     [Fact]

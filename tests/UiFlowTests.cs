@@ -74,4 +74,17 @@ public class BezierSplineTests : TestEngine
         spline.GetPointDistance(42, out jump);
         Assert.True(jump);
     }
+
+    [Fact]
+    public void ASegmentsLengthRunsToItsEndPoint()
+    {
+        Assert.Equal(30f, Bezier.GetLength(Vector3.zero, new Vector3(0, 0, 10), new Vector3(0, 0, 20), new Vector3(0, 0, 30)), 3);
+
+        // A quarter turn of radius 10 measures as its sampled curve does, about 15.7.
+        Vector3 p0 = Vector3.zero, p1 = new Vector3(0, 0, 5.52f), p2 = new Vector3(4.48f, 0, 10), p3 = new Vector3(10, 0, 10);
+        float sampled = 0;
+        for (int i = 1; i <= 1000; i++)
+            sampled += (Bezier.GetPoint(p0, p1, p2, p3, i / 1000f) - Bezier.GetPoint(p0, p1, p2, p3, (i - 1) / 1000f)).magnitude;
+        Assert.InRange(Bezier.GetLength(p0, p1, p2, p3), sampled * 0.99f, sampled * 1.01f);
+    }
 }
