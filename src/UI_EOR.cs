@@ -429,7 +429,7 @@ public class UI_EOR : MonoBehaviour
 
     /// <summary>
     /// The running animation is paused while the offer is shown. Declining clears the pause, and
-    /// accepting stops the coroutine outright.
+    /// accepting stops the coroutine outright while the ad runs.
     /// </summary>
     public void AdWatchOffer()
     {
@@ -440,7 +440,11 @@ public class UI_EOR : MonoBehaviour
 
     public void AdWatchAccept()
     {
-        StopCoroutine(eorIe);
+        // With no ad to show, the sequence goes on where it was paused.
+        if (!Application.isEditor && !Heyzap.HZIncentivizedAd.IsAvailable())
+            paused = false;
+        else
+            StopCoroutine(eorIe);
         MonoSingleton<AdHandler>.Inst.AcceptBonusXpOffer(AdWatchSuccess);
     }
 

@@ -209,6 +209,14 @@ public class StoreTests : GameScene, IDisposable
             Do("wait 0.1");
         Assert.True(HtrInventory.S_SelectedCar.S_Xp > carXp);
         Assert.Equal(HtrInventory.S_SelectedCar.S_Xp - carXp, HtrGame.S_Xp - xp);
+
+        // The results' double-XP offer accepted with no ad loaded: the results go on to their end.
+        HeyzapAds.Available = false;
+        Do("call UI_EOR.AdWatchOffer", "call PopupWindowUI.PositiveButton", "call PopupWindowUI.PositiveButton");
+        for (int i = 0; i < 60 && !UI_EOR.Finished; i++)
+            Do(PanelManager.Instance.IsScreenEnabled(PanelID.Unlock) ? new[] { "call UI_Unlock.OpenCrate", "wait 3", "call UI_Unlock.ClaimReward", "wait 2" } : new[] { "wait 0.5" });
+        Assert.True(UI_EOR.Finished);
+        Assert.False(HtrGame.Paused);
     }
 
     [Fact]
