@@ -1058,9 +1058,11 @@ public class HtrPlayer : MonoBehaviour
     public void ApplyDecal(Material mat)
     {
         if (decalRenderer)
+        {
             decalRenderer.enabled = mat;
-        if (mat && decalRenderer)
-            decalRenderer.material = mat;
+            if (mat)
+                decalRenderer.material = mat;
+        }
     }
 
     public void ApplyTrail(GameObject prefab)

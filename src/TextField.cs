@@ -84,9 +84,6 @@ public class TextField : UiHookup<TextField.DataField, Text, string>
             if (field)
                 continue;
             UnRegisterDisplayField(field, field.type);
-            fieldHiders[field.type].RemoveListener(field.HideField);
-            fieldShowers[field.type].RemoveListener(field.ShowField);
-            registeredFields[field.type].RemoveWhere(t => !t);
             registered.RemoveAt(i);
         }
         // Assigning the level to itself pushes it and the previous level, as a level-up does.
