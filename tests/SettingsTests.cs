@@ -74,6 +74,8 @@ public class SettingsTests : GameScene
     public void RoundEndPostsTheScoreAndBackResetsToTheMenu()
     {
         PastTheTutorial();
+        // A road whose first turn, where the car crashes untouched, comes within the 16 s.
+        Random.InitState(1);
         var end = Do("call UI_MainMenu.TransitionToGame", "wait 16", "show");
         Assert.True(end.Contains("state: Eor"), end);
         Assert.Equal(UI_HUD.Score, Social.GetReportedScores("high_score").Last());
