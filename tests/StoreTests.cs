@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
-/// <summary>Issue 6: store, ads, boosts, free cars and challenges, driven through the example's scene.</summary>
+/// <summary>Store, ads, boosts, free cars and challenges, driven through the example's scene.</summary>
 public class StoreTests : GameScene, IDisposable
 {
     public StoreTests()
