@@ -9,8 +9,8 @@ public class EventRelay : MonoBehaviour
 
 	private void OnBecameVisible()
 	{
-		// The Unity bool cast also skips a target that was destroyed but not nulled.
-		if ((bool)target)
+		// The Unity bool conversion also skips a target that was destroyed but not nulled.
+		if (target)
 		{
 			target.SendMessage("BecameVisible", SendMessageOptions.DontRequireReceiver);
 		}
@@ -18,7 +18,7 @@ public class EventRelay : MonoBehaviour
 
 	private void OnBecameInvisible()
 	{
-		if ((bool)target)
+		if (target)
 		{
 			target.SendMessage("BecameInvisible", SendMessageOptions.DontRequireReceiver);
 		}
