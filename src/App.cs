@@ -58,7 +58,7 @@ public class App : MonoSingleton<App>
             {
                 var fullTraceLines = stackTrace.Split(new char[]{'\n'});
 
-                for (int i = 0; i < MonoSingleton<App>.Inst.stackTraceLines && i < fullTraceLines.Length; i++)
+                for (int i = 0; i < App.Inst.stackTraceLines && i < fullTraceLines.Length; i++)
                 {
                     guiString += "\n" + fullTraceLines[i];
                 }
