@@ -23,9 +23,8 @@ public class LowEndDevice : MonoSingleton<LowEndDevice> {
         StartCoroutine(CustUtils.NextFrame(() => {
             QualitySettings.antiAliasing = 0;
             ScreenSize = CustUtils.PhysicalScreenSize;
-            Vector2 res = Vector2.zero;
             // Screens under 300 dpi go to 175 dpi, all others go to 280 dpi.
-            res = CustUtils.DpiToResolution(Screen.dpi < 300 ? 175f : 280f);
+            Vector2 res = CustUtils.DpiToResolution(Screen.dpi < 300 ? 175f : 280f);
             // Resolution and anti aliasing are changed a frame later and logged one frame after
             // that, once the screen has taken the change.
             Screen.SetResolution((int)res.x, (int)res.y, true, 60);
