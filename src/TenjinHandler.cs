@@ -26,8 +26,8 @@ public class TenjinHandler : MonoBehaviour
             instance = this;
         }
 
-        BaseTenjin instance2 = Tenjin.getInstance(tenjinID);
-        instance2.Connect();
+        BaseTenjin tenjin = Tenjin.getInstance(tenjinID);
+        tenjin.Connect();
     }
 
     /// <summary>
@@ -103,14 +103,14 @@ public class TenjinHandler : MonoBehaviour
         // that reaches it.
         int checkDeaths = _deaths + 1;
         PlayerPrefs.SetInt("af_dies", checkDeaths);
-        BaseTenjin instance2 = Tenjin.getInstance(tenjinID);
+        BaseTenjin tenjin = Tenjin.getInstance(tenjinID);
         switch (checkDeaths)
         {
             case 10:
-                instance2.SendEvent("Death_10");
+                tenjin.SendEvent("Death_10");
                 break;
             case 50:
-                instance2.SendEvent("Death_50");
+                tenjin.SendEvent("Death_50");
 
                 break;
 
