@@ -98,13 +98,13 @@ public class RemoteSync : MonoSingleton<RemoteSync>
         Debug.Log("RemoteSettingsUpdated");
 
         //unlock cars
-        var chancesToBeSplit = ABTestingWrapper.GetString("CarUnlockLevels", "10,15,20").Trim().Split(',');
+        var unlockLevelStrings = ABTestingWrapper.GetString("CarUnlockLevels", "10,15,20").Trim().Split(',');
 
         CarUnlockLevels = new List<int>();
 
-        for (var i = 0; i < chancesToBeSplit.Length; i++)
+        for (var i = 0; i < unlockLevelStrings.Length; i++)
         {
-            CarUnlockLevels.Add(Int32.Parse(chancesToBeSplit[i]));
+            CarUnlockLevels.Add(Int32.Parse(unlockLevelStrings[i]));
         }
 
         if (!HtrDebug.Inst.useCsvData) HtrGame.ReadPlayerData(PlayerData);
