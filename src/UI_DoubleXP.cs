@@ -57,7 +57,7 @@ public class UI_DoubleXP : MonoBehaviour
 		{
 			return;
 		}
-		if (!global::Heyzap.HZIncentivizedAd.IsAvailable())
+		if (!Heyzap.HZIncentivizedAd.IsAvailable())
 		{
 			PopupWindowUI.instance.PopupOrQueue(new PopupMessageBase.PopupInfo("Sorry", null, "Ad not currently available", string.Empty, PopupWindowContainer.PopupIDs.SingleOption, delegate
 			{
