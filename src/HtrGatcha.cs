@@ -230,9 +230,9 @@ public class HtrGatcha : MonoSingleton<HtrGatcha>
                 var rarityStart = 0;
 
                 if (currentBoxType == BoxType.Rare)
-                    rarityStart = 1;
+                    rarityStart = (int)HtrInventory.Rarity.Rare;
                 else if (currentBoxType == BoxType.Epic)
-                    rarityStart = 2;
+                    rarityStart = (int)HtrInventory.Rarity.Epic;
                 else if (currentBoxType != BoxType.NoCar)
                     rarityStart = CustUtils.GetWeightedRandomIndex(carRarityProbabilities);
 
