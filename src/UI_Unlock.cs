@@ -191,9 +191,9 @@ public class UI_Unlock : MonoBehaviour
     }
 
     /// <summary>
-    /// The parameter hides the static RewardCode, so this spawns whatever car code it is given.
+    /// Spawns whatever car code it is given, not necessarily the static RewardCode.
     /// </summary>
-    private void SpawnBannerCar(string RewardCode)
+    private void SpawnBannerCar(string carCode)
     {
         // Only one banner car exists at a time; the old one is destroyed before the new one is
         // spawned.
@@ -202,7 +202,7 @@ public class UI_Unlock : MonoBehaviour
             Destroy(bannerCarModel);
         }
         
-        var car = HtrInventory.CarLookup[RewardCode];
+        var car = HtrInventory.CarLookup[carCode];
         bannerCarModel = Instantiate(car.Prefab);
         bannerCarModel.transform.SetParent(bannerCarHolder, false);
         bannerCarModel.SetLayerRecursive("UI");
