@@ -49,7 +49,7 @@ public class EffectArray : MonoBehaviour
     public void SetState(int state)
     {
         // With the debug switch set, the whole object is hidden and no state change happens.
-        if (MonoSingleton<HtrDebug>.Inst.disableFollowFx)
+        if (HtrDebug.Inst.disableFollowFx)
         {
             base.gameObject.SetActive(false);
             return;

@@ -222,7 +222,7 @@ public class HtrCamera : MonoSingleton<HtrCamera>
             {
                 // Trailer rotation keeps accumulating and is never cleared here, so the orbit
                 // resumes from its last angle.
-                trailerRotation += MonoSingleton<HtrTrailer>.Inst.trailerRotationSpeed * Time.deltaTime;
+                trailerRotation += HtrTrailer.Inst.trailerRotationSpeed * Time.deltaTime;
             }
             pivot.rotation = HtrGame.Player.transform.rotation * Quaternion.Euler(0, trailerRotation, 0);
             transform.localPosition = (inGamePosition + shakeOffset + dropOffset);

@@ -170,7 +170,7 @@ public class HtrEnvironment : MonoSingleton<HtrEnvironment>
         // The handle is kept so Reset can stop a running blend. Trailer mode uses its own cycle
         // time.
         StartCoroutine(transitionIe = CustUtils.TimerLoop(
-        HtrTrailer.Active ? MonoSingleton<HtrTrailer>.Inst.trailerEnvironmentCycleTime : transitionTime,
+        HtrTrailer.Active ? HtrTrailer.Inst.trailerEnvironmentCycleTime : transitionTime,
         f => SetColors(f),
         () => FinishTransition()));
     }
@@ -207,7 +207,7 @@ public class HtrEnvironment : MonoSingleton<HtrEnvironment>
     public void TransitionToLocalChallenge()
     {
         Transition(localChallengeEnvironment);
-        MonoSingleton<HtrCamera>.Inst.EnableLocalChallengeEffects(true);
+        HtrCamera.Inst.EnableLocalChallengeEffects(true);
     }
 
     private void SetColors(float t)
@@ -254,7 +254,7 @@ public class HtrEnvironment : MonoSingleton<HtrEnvironment>
     /// </summary>
     public void SpawnProps(HtrTrack track)
     {
-        if (MonoSingleton<HtrDebug>.Inst.disableProps) return;
+        if (HtrDebug.Inst.disableProps) return;
 
         //Decides whether to spawn cycles or a spread.
         bool followConfig = Random.Range(0f, 1f) <= propFollowConfigChance;

@@ -134,7 +134,7 @@ public class HtrLevel : MonoSingleton<HtrLevel>
         }
         else
         {
-            difficulty = challengePools[MonoSingleton<HtrGame>.Inst.curChallengeMode].challengeTrackPoolProgression[progressionIndex];
+            difficulty = challengePools[HtrGame.Inst.curChallengeMode].challengeTrackPoolProgression[progressionIndex];
         }
 
         GameObject track = GetNextTrack(difficulty);
@@ -149,7 +149,7 @@ public class HtrLevel : MonoSingleton<HtrLevel>
         }
         else
         {
-            MonoSingleton<HtrEnvironment>.Inst.SpawnProps(CustUtils.Last(currentTracks));
+            HtrEnvironment.Inst.SpawnProps(CustUtils.Last(currentTracks));
         }
 
         // Applied after the pick, so GetNextTrack may change the difficulty recorded on the piece
@@ -211,7 +211,7 @@ public class HtrLevel : MonoSingleton<HtrLevel>
             progressionIndex++;
             // Challenge progression wraps straight back to its own start; there is no separate
             // final loop.
-            if (progressionIndex == (challengePools[MonoSingleton<HtrGame>.Inst.curChallengeMode].challengeTrackPoolProgression.Length))
+            if (progressionIndex == (challengePools[HtrGame.Inst.curChallengeMode].challengeTrackPoolProgression.Length))
             {
                 progressionIndex = 0;
             }
@@ -220,13 +220,13 @@ public class HtrLevel : MonoSingleton<HtrLevel>
 
     public void TrackFinished()
     {
-        if (!HtrPlayer.Crashed && HtrGame.CurrentState == HtrGame.State.Game && MonoSingleton<HtrDebug>.Inst.log)
+        if (!HtrPlayer.Crashed && HtrGame.CurrentState == HtrGame.State.Game && HtrDebug.Inst.log)
             Debug.Log("Track started: [" + currentTracks[currentTrackIndex + 1] + "], finished: [" + currentTracks[currentTrackIndex] + "]");
 
         currentTrackIndex++;
         // The piece behind the player is kept for a delay before recycling, shorter or longer when
         // the trailer is active.
-        StartCoroutine(trackSwitchIe = CustUtils.Delay(HtrTrailer.Active ? MonoSingleton<HtrTrailer>.Inst.trailerTrackDestroyTime : trackSwitchDelay, CycleTracks));
+        StartCoroutine(trackSwitchIe = CustUtils.Delay(HtrTrailer.Active ? HtrTrailer.Inst.trailerTrackDestroyTime : trackSwitchDelay, CycleTracks));
     }
 
     private void CycleTracks()
@@ -326,7 +326,7 @@ public class HtrLevel : MonoSingleton<HtrLevel>
             float length = prefabSet[i].GetComponent<BezierSpline>().TotalLength;
             // Challenge mode: get different track sections from random pools until the time limit 
             // is reached, ensuring there is always a path to the end position 
-            if (totalLength + length <= UI_HUD.TimeLeft + 1 && (MonoSingleton<HtrGame>.Inst.challengeMode))
+            if (totalLength + length <= UI_HUD.TimeLeft + 1 && (HtrGame.Inst.challengeMode))
             {
                 if (currentTracks.Count > 1)
                 {
@@ -409,11 +409,11 @@ public class HtrLevel : MonoSingleton<HtrLevel>
             {
                 // Any value other than ±1, including 0, selects straight pieces.
                 default:
-                    return challengePools[MonoSingleton<HtrGame>.Inst.curChallengeMode].trackPools[difficulty].straight;
+                    return challengePools[HtrGame.Inst.curChallengeMode].trackPools[difficulty].straight;
                 case -1:
-                    return challengePools[MonoSingleton<HtrGame>.Inst.curChallengeMode].trackPools[difficulty].leftTurning;
+                    return challengePools[HtrGame.Inst.curChallengeMode].trackPools[difficulty].leftTurning;
                 case 1:
-                    return challengePools[MonoSingleton<HtrGame>.Inst.curChallengeMode].trackPools[difficulty].rightTurning;
+                    return challengePools[HtrGame.Inst.curChallengeMode].trackPools[difficulty].rightTurning;
             }
         }
 
