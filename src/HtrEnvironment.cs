@@ -270,12 +270,12 @@ public class HtrEnvironment : MonoSingleton<HtrEnvironment>
         {
             // Picks a fill fraction and scales it by the locator count. A fraction of 0.5 with 9
             // spread locators fills the first 4, because the cast truncates.
-            int percentage =
+            int fillCount =
                 (int)((track.noOverheadProps ? CustUtils.GetRandom(elevatedPropFillPercentages) : CustUtils.GetRandom(propFillPercentages))
                 * track.propTransformsSpread.Length);
 
             if (currentEnvironment.propSpreadPrefabs.Length > 0)
-                for (var i = 0; i < percentage; i++)
+                for (var i = 0; i < fillCount; i++)
                 {
                     //Decides the random type of prop in the spread.
                     int localPropI;
@@ -297,13 +297,13 @@ public class HtrEnvironment : MonoSingleton<HtrEnvironment>
     {
         if (prop && locator)
         {
-            GameObject obj = Instantiate(prop, locator);
-            obj.transform.rotation = Quaternion.identity;
+            GameObject instance = Instantiate(prop, locator);
+            instance.transform.rotation = Quaternion.identity;
 
             //Adds a prop id
             if (currentEnvironment.CurrentProps == null)
                 currentEnvironment.CurrentProps = new List<PropInstance>();
-            currentEnvironment.CurrentProps.Add(new PropInstance(obj.transform, poolIndex));
+            currentEnvironment.CurrentProps.Add(new PropInstance(instance.transform, poolIndex));
         }
     }
 
