@@ -242,8 +242,8 @@ public class HtrPlayer : MonoBehaviour
             // The car is placed behind the track end by exactly the distance it covers at max
             // speed during the countdown and the optional intro. It therefore reaches the lap wrap
             // as the countdown ends. For example, 30 x (3 + 2) = 150 units back.
-            float t = MaxSpeed * (UI_HUD.Inst.totalCountdownTime + (showIntroAnim ? HtrCamera.Inst.introAnimDuration : 0f));
-            CurrentTrackProgress = HtrLevel.CurrentTrack.Spline.TotalLength - t;
+            float countdownDistance = MaxSpeed * (UI_HUD.Inst.totalCountdownTime + (showIntroAnim ? HtrCamera.Inst.introAnimDuration : 0f));
+            CurrentTrackProgress = HtrLevel.CurrentTrack.Spline.TotalLength - countdownDistance;
             transform.position = HtrLevel.CurrentTrack.Spline.GetPointDistance(CurrentTrackProgress) + HtrGame.Inst.carOffset;
         }
         else
@@ -311,8 +311,8 @@ public class HtrPlayer : MonoBehaviour
                     // A perfect final tap plays the last burst. Any other tap plays the burst for
                     // its own index and then advances CurrentTap. More taps in a section than
                     // tapPfx entries would index past the end of the array.
-                    ParticleSystem fs = lastTapTrigger && !tapSectionFailed && CurrentTap > 0 ? CustUtils.Last(tapPfx) : tapPfx[CurrentTap++];
-                    fs.Play();
+                    ParticleSystem burst = lastTapTrigger && !tapSectionFailed && CurrentTap > 0 ? CustUtils.Last(tapPfx) : tapPfx[CurrentTap++];
+                    burst.Play();
                 }
                 lastTapTime = Time.time;
             }
