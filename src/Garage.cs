@@ -123,31 +123,31 @@ public class Garage : MonoSingleton<Garage>
 		switch (_category)
 		{
 		case HtrInventory.SlotType.None:
-			currentCameraPosID = 0;
+			currentCameraPosID = (int)CameraPositions.Overview;
 			break;
 		case HtrInventory.SlotType.Back:
-			currentCameraPosID = 4;
+			currentCameraPosID = (int)CameraPositions.Back;
 			break;
 		case HtrInventory.SlotType.Front:
-			currentCameraPosID = 2;
+			currentCameraPosID = (int)CameraPositions.Front;
 			break;
 		case HtrInventory.SlotType.Middle:
-			currentCameraPosID = 3;
+			currentCameraPosID = (int)CameraPositions.Middle;
 			break;
 		case HtrInventory.SlotType.Car:
 		case HtrInventory.SlotType.Paint:
 		case HtrInventory.SlotType.Decal:
-			currentCameraPosID = 1;
+			currentCameraPosID = (int)CameraPositions.Body;
 			break;
 		case HtrInventory.SlotType.Trail:
-			currentCameraPosID = 6;
+			currentCameraPosID = (int)CameraPositions.Trail;
 			break;
 		case HtrInventory.SlotType.Rims:
-			currentCameraPosID = 5;
+			currentCameraPosID = (int)CameraPositions.Rims;
 			break;
 		default:
 			Debug.LogWarning("Unhandled CameraPosition " + _category);
-			currentCameraPosID = 0;
+			currentCameraPosID = (int)CameraPositions.Overview;
 			break;
 		}
 		// Resetting these and capturing the current pose starts the next glide from where the
