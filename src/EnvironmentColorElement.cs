@@ -10,7 +10,7 @@ public class EnvironmentColorElement : MonoBehaviour
     {
         if (!renderer)
         {
-            renderer = base.GetComponent<Renderer>();
+            renderer = GetComponent<Renderer>();
         }
         MonoSingleton<HtrEnvironment>.Inst.RegisterElement(this);
     }

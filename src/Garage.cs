@@ -219,7 +219,7 @@ public class Garage : MonoSingleton<Garage>
 		}
 		// The garage root moves by the same offset as the camera so both stay aligned.
 		trailPosDelta += trailMove;
-		base.transform.position += trailMove;
+		transform.position += trailMove;
 		cameraTrans.position = cameraPos;
 		cameraTrans.rotation = cameraRot;
 		float targetFov = cameraLocators[currentCameraPosID].cameraFOV;

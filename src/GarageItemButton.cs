@@ -103,7 +103,7 @@ public class GarageItemButton : MonoBehaviour
 	{
 		Selected = true;
 		itemAnim.SetBool("Selected", value: true);
-		UI_Garage.Inst.SetConfirmOverlayParent((!unlocked || Equipped) ? null : base.transform);
+		UI_Garage.Inst.SetConfirmOverlayParent((!unlocked || Equipped) ? null : transform);
 		UI_Garage.Inst.SetPrevSelectedItemAnimator(this);
 		if (Car != null)
 		{

@@ -505,7 +505,7 @@ public class UI_Garage : MonoBehaviour
 		}
 		else
 		{
-			confirmOverlay.SetParent(base.transform, false);
+			confirmOverlay.SetParent(transform, false);
 			confirmOverlay.gameObject.SetActive(false);
 		}
 	}
