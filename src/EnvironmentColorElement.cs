@@ -23,7 +23,7 @@ public class EnvironmentColorElement : MonoBehaviour
 
     public void SetColor(Color c1, Color c2)
     {
-        if((bool)renderer)
+        if(renderer)
         {
             // Reading material gives this renderer its own material copy, so colours do not spread
             // to objects sharing it.

@@ -178,7 +178,7 @@ public class GarageItemButton : MonoBehaviour
 		}
 		SpawnCar(carHolder);
 		// Locked cars show the disabled panel material instead of their selected paint.
-		Material mat = ((!car.S_Unlocked) ? (UI_Garage.Inst.disabledPanelMaterial as Material) : (car.GetSelectedItem(HtrInventory.SlotType.Paint).asset as Material));
+		Material mat = ((!car.S_Unlocked) ? UI_Garage.Inst.disabledPanelMaterial : (car.GetSelectedItem(HtrInventory.SlotType.Paint).asset as Material));
 		carPlayer.ApplyPaintJob(mat);
 		carPlayer.animator.enabled = false;
 		image.enabled = false;
@@ -228,7 +228,7 @@ public class GarageItemButton : MonoBehaviour
 			rawImage.enabled = true;
 			Material material = item.asset as Material;
 			rawImage.texture = material.GetTexture("_Gradient");
-			((Graphic)rawImage).color = material.GetColor("_Tint") * ((unlocked || unlockScreen) ? Color.white : disabledColor);
+			rawImage.color = material.GetColor("_Tint") * ((unlocked || unlockScreen) ? Color.white : disabledColor);
 			break;
 		}
 		case HtrInventory.SlotType.Decal:
@@ -236,11 +236,11 @@ public class GarageItemButton : MonoBehaviour
 			image.enabled = false;
 			rawImage.enabled = true;
 			Material material2 = item.asset as Material;
-			if (!((Object)material2).name.Contains("None"))
+			if (!material2.name.Contains("None"))
 			{
 				rawImage.texture = material2.GetTexture("_Diffuse");
 			}
-			((Graphic)rawImage).color = ((unlocked || unlockScreen) ? Color.white : disabledColor);
+			rawImage.color = ((unlocked || unlockScreen) ? Color.white : disabledColor);
 			break;
 		}
 		case HtrInventory.SlotType.Rims:
@@ -248,17 +248,17 @@ public class GarageItemButton : MonoBehaviour
 		case HtrInventory.SlotType.Front:
 		case HtrInventory.SlotType.Middle:
 		case HtrInventory.SlotType.Back:
-			if ((bool)(Object)item.icon)
+			if (item.icon)
 			{
 				image.enabled = true;
 				image.sprite = item.icon;
-				((Graphic)image).color = ((unlocked || unlockScreen) ? Color.white : disabledColor);
+				image.color = ((unlocked || unlockScreen) ? Color.white : disabledColor);
 			}
 			else if (unlockScreen)
 			{
 				image.enabled = true;
 				image.sprite = item.Collection[0].icon;
-				((Graphic)image).color = ((unlocked || unlockScreen) ? Color.white : disabledColor);
+				image.color = ((unlocked || unlockScreen) ? Color.white : disabledColor);
 			}
 			break;
 		}
@@ -296,12 +296,12 @@ public class GarageItemButton : MonoBehaviour
 		if (Item.slot == HtrInventory.SlotType.Trail)
 		{
 			image.sprite = Item.colorIcon;
-			((Graphic)image).color = Color.white * ((!unlocked) ? disabledColor : Color.white);
+			image.color = Color.white * ((!unlocked) ? disabledColor : Color.white);
 		}
 		else
 		{
 			image.sprite = UI_Garage.Inst.colorSprite;
-			((Graphic)image).color = MonoSingleton<HtrInventory>.Inst.rimDecalTints[colorIndex].tint * ((!unlocked) ? disabledColor : Color.white);
+			image.color = MonoSingleton<HtrInventory>.Inst.rimDecalTints[colorIndex].tint * ((!unlocked) ? disabledColor : Color.white);
 		}
 		if (Item.slot == HtrInventory.SlotType.Trail)
 		{
@@ -357,7 +357,7 @@ public class GarageItemButton : MonoBehaviour
 		MonoSingleton<HtrInventory>.Inst.UpdateCar(Car, carPlayer);
 		carPlayer.SetTrailEnabled(enabled: false);
 		carPlayer.SetLightsEnabled(enable: false);
-		((Behaviour)carPlayer).enabled = false;
+		carPlayer.enabled = false;
 	}
 
 	/// <summary>
