@@ -235,10 +235,10 @@ public class GarageItemButton : MonoBehaviour
 		{
 			image.enabled = false;
 			rawImage.enabled = true;
-			Material material2 = item.asset as Material;
-			if (!material2.name.Contains("None"))
+			Material material = item.asset as Material;
+			if (!material.name.Contains("None"))
 			{
-				rawImage.texture = material2.GetTexture("_Diffuse");
+				rawImage.texture = material.GetTexture("_Diffuse");
 			}
 			rawImage.color = ((unlocked || unlockScreen) ? Color.white : disabledColor);
 			break;
