@@ -738,17 +738,17 @@ public class HtrInventory : MonoSingleton<HtrInventory> {
 		NewItems = new HashSet<string>();
 		NewInCategory = new Dictionary<SlotType, HashSet<string>>();
 		NewInCollection = new Dictionary<string, HashSet<string>>();
-		foreach (var key in CarLookup.Values) {
-			if (key.S_New) {
-				NewCars.Add(key.code);
+		foreach (var car in CarLookup.Values) {
+			if (car.S_New) {
+				NewCars.Add(car.code);
 			}
 		}
-		foreach (var key in ItemLookup.Values) {
+		foreach (var item in ItemLookup.Values) {
 			// For collection items, the first member's new-flag stands for the whole collection.
 			// Because the sets are HashSets, adding the same key again for each tint has no
 			// effect.
-			if (key.Collection == null ? key.S_New : key.Collection[0].S_New) {
-				key.AddToNewItemTracking();
+			if (item.Collection == null ? item.S_New : item.Collection[0].S_New) {
+				item.AddToNewItemTracking();
 			}
 		}
 		// Defaults are written only on the first run. The flag is set after AssignDefaults, so an
