@@ -568,9 +568,9 @@ public class UI_Garage : MonoBehaviour
 		// Unlocked items sort first because b is compared to a, putting true before false. Rims,
 		// decals and trails count as unlocked if any item in their collection is. Ties fall back
 		// to rarity.
-		var ia = CustUtils.EqualsAnyOf(CurrentCategory, SlotType.Rims, SlotType.Decal, SlotType.Trail) ? b.S_AnyOfCollectionUnlocked.CompareTo(a.S_AnyOfCollectionUnlocked) : b.S_Unlocked.CompareTo(a.S_Unlocked);
-		if (ia != 0)
-			return ia;
+		var unlockedOrder = CustUtils.EqualsAnyOf(CurrentCategory, SlotType.Rims, SlotType.Decal, SlotType.Trail) ? b.S_AnyOfCollectionUnlocked.CompareTo(a.S_AnyOfCollectionUnlocked) : b.S_Unlocked.CompareTo(a.S_Unlocked);
+		if (unlockedOrder != 0)
+			return unlockedOrder;
 
 		return HtrInventory.RaritySortComparison(a, b);
 	}
