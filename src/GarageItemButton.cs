@@ -145,7 +145,7 @@ public class GarageItemButton : MonoBehaviour
 	{
 		if (unlocked && !Equipped)
 		{
-			selectedTick.SetActive(value: true);
+			selectedTick.SetActive(true);
 			UI_Garage.Inst.SetPrevEquippedItemAnimator(this);
 			UI_Garage.Inst.SetConfirmOverlayParent(null);
 			if (Car != null)
@@ -165,7 +165,7 @@ public class GarageItemButton : MonoBehaviour
 
 	public void UnequipItem()
 	{
-		selectedTick.SetActive(value: false);
+		selectedTick.SetActive(false);
 	}
 
 	public void SetItem(HtrInventory.Car car)
@@ -183,7 +183,7 @@ public class GarageItemButton : MonoBehaviour
 		carPlayer.animator.enabled = false;
 		image.enabled = false;
 		rawImage.enabled = false;
-		mainArtHolder.SetActive(value: false);
+		mainArtHolder.SetActive(false);
 		// The assignment stores the lock state and tests it in one step.
 		if (!(unlocked = car.S_Unlocked))
 		{
@@ -332,10 +332,10 @@ public class GarageItemButton : MonoBehaviour
 		rawImage.enabled = false;
 		rarityImage.enabled = false;
 		unlocked = true;
-		newNotification.SetActive(value: false);
+		newNotification.SetActive(false);
 		if (HtrInventory.S_EquippedCar.GetEquippedItem(UI_Garage.CurrentCategory) == null)
 		{
-			selectedTick.SetActive(value: true);
+			selectedTick.SetActive(true);
 		}
 	}
 
@@ -355,8 +355,8 @@ public class GarageItemButton : MonoBehaviour
 		CustUtils.SetLayerRecursive(itemModel, "UI");
 		carPlayer = itemModel.GetComponent<HtrPlayer>();
 		MonoSingleton<HtrInventory>.Inst.UpdateCar(Car, carPlayer);
-		carPlayer.SetTrailEnabled(enabled: false);
-		carPlayer.SetLightsEnabled(enable: false);
+		carPlayer.SetTrailEnabled(false);
+		carPlayer.SetLightsEnabled(false);
 		carPlayer.enabled = false;
 	}
 
@@ -388,7 +388,7 @@ public class GarageItemButton : MonoBehaviour
 		}
 		else if (unlocked)
 		{
-			UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.SelectedIndicator, value: true);
+			UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.SelectedIndicator, true);
 			EquipItem();
 		}
 		else
@@ -414,7 +414,7 @@ public class GarageItemButton : MonoBehaviour
 		}
 		else
 		{
-			newNotification.SetActive(value: false);
+			newNotification.SetActive(false);
 		}
 	}
 
