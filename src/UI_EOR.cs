@@ -139,7 +139,7 @@ public class UI_EOR : MonoBehaviour
         initPlayerXp = HtrGame.S_Xp;
         // Before any box is unlocked, the player gain is capped at what remains to the next level,
         // so at most one level-up can happen. After that the whole boosted reward is added.
-        HtrGame.S_Xp += (int)(HtrGatcha.S_BoxesUnlocked == 0 ? Mathf.Min(xpReward, HtrGame.CurrentXpToLevel) : xpReward);
+        HtrGame.S_Xp += HtrGatcha.S_BoxesUnlocked == 0 ? Mathf.Min(xpReward, HtrGame.CurrentXpToLevel) : xpReward;
 
         carXpSlider.value = xpFillWeight.Evaluate(HtrInventory.S_SelectedCar.LevelProgress);
         initCarXp = HtrInventory.S_SelectedCar.S_Xp;
