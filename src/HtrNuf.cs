@@ -184,7 +184,7 @@ public class HtrNuf : MonoBehaviour
     /// <summary>
     /// Moves the first child of the panel, by default index 2, the Garage panel.
     /// </summary>
-    public void SetGarageNufPos(Vector2 pos, int panelIndex = 2)
+    public void SetGarageNufPos(Vector2 pos, int panelIndex = (int)Type.Garage)
     {
         nufPanels[panelIndex].transform.GetChild(0).transform.position =
             CustUtils.SetY(CustUtils.SetX(nufPanels[panelIndex].transform.GetChild(0).transform.position, pos.x), pos.y);

@@ -401,7 +401,7 @@ public class UI_EOR : MonoBehaviour
     {
         if (UI_Garage.S_ShowGarageNuf)
         {
-            HtrNuf.Inst.SetGarageNufPos(garageButton.position, 1);
+            HtrNuf.Inst.SetGarageNufPos(garageButton.position, (int)HtrNuf.Type.Eor);
         }
 
         if (Input.touchCount > 0)
