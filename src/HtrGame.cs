@@ -683,7 +683,7 @@ public class HtrGame : MonoSingleton<HtrGame>
         TextField.DataField.LoadingText.UpdateUiElement("Loading...");
         // The scene reload is deferred a frame so that the loading screen set just above can
         // render first.
-        StartCoroutine(CustUtils.NextFrame(new Action(() => SceneManager.LoadScene(SceneManager.GetActiveScene().name))));
+        StartCoroutine(CustUtils.NextFrame(() => SceneManager.LoadScene(SceneManager.GetActiveScene().name)));
     }
 
     #endregion
