@@ -737,7 +737,7 @@ public class UI_Garage : MonoBehaviour
 
 		while (CurrentCategory != SlotType.Back)
 		{
-			HtrNuf.Inst.SetGarageNufPos(nufCategoryButton.position, 2);
+			HtrNuf.Inst.SetGarageNufPos(nufCategoryButton.position, (int)HtrNuf.Type.Garage);
 			yield return null;
 		}
 
@@ -759,7 +759,7 @@ public class UI_Garage : MonoBehaviour
 
 		while (HtrInventory.S_EquippedCar.GetEquippedItem(SlotType.Back)?.code != "B05")
 		{
-			HtrNuf.Inst.SetGarageNufPos(buttonTransform.position, 2);
+			HtrNuf.Inst.SetGarageNufPos(buttonTransform.position, (int)HtrNuf.Type.Garage);
 			yield return null;
 		}
 

@@ -128,7 +128,7 @@ public class UI_MainMenu : MonoBehaviour
 		MultiOnBoardPopupOn = true;
 		while(MultiOnBoardPopupOn)
 		{
-            HtrNuf.Inst.SetGarageNufPos(socialButtonTransform.position, 2);
+            HtrNuf.Inst.SetGarageNufPos(socialButtonTransform.position, (int)HtrNuf.Type.Garage);
 			yield return null;
 		}
 
