@@ -338,7 +338,7 @@ public class AdHandler : MonoSingleton<AdHandler>
 
             if (adState.Equals("hide"))
             {
-                if (MonoSingleton<HtrDebug>.Inst.log)Debug.Log("HZInterstitialAd adState = hide");
+                if (HtrDebug.Inst.log)Debug.Log("HZInterstitialAd adState = hide");
 
                 System.GC.Collect();
                 AudioController.SetGlobalVolume(1f);
@@ -359,18 +359,18 @@ public class AdHandler : MonoSingleton<AdHandler>
 
             if (adState.Equals("failed"))
             {
-                if (MonoSingleton<HtrDebug>.Inst.log)Debug.LogError("HZInterstitialAd adState = failed");
+                if (HtrDebug.Inst.log)Debug.LogError("HZInterstitialAd adState = failed");
             }
 
             if (adState.Equals("available"))
             {
-                if (MonoSingleton<HtrDebug>.Inst.log)Debug.Log("HZInterstitialAd adState = available");
+                if (HtrDebug.Inst.log)Debug.Log("HZInterstitialAd adState = available");
                 // Useful if you passed the 'no_fetch' flag when fetching your ad
             }
 
             if (adState.Equals("fetch_failed"))
             {
-                if (MonoSingleton<HtrDebug>.Inst.log)Debug.LogError("HZInterstitialAd adState = fetch_failed");
+                if (HtrDebug.Inst.log)Debug.LogError("HZInterstitialAd adState = fetch_failed");
                 // Useful if you passed the 'no_fetch' flag when fetching your ad
             }
 
@@ -394,7 +394,7 @@ public class AdHandler : MonoSingleton<AdHandler>
 
             if (adState.Equals("hide"))
             {
-                if (MonoSingleton<HtrDebug>.Inst.log) Debug.Log("HZIncentivizedAd adState = hide");
+                if (HtrDebug.Inst.log) Debug.Log("HZIncentivizedAd adState = hide");
                 AudioController.SetGlobalVolume(1f);
 
                 // If the continue screen reports readyToContinue, the pause is left in place.
@@ -411,7 +411,7 @@ public class AdHandler : MonoSingleton<AdHandler>
 
             if (adState.Equals("fetch_failed"))
             {
-                if (MonoSingleton<HtrDebug>.Inst.log) Debug.LogError("HZIncentivizedAd adState = fetch_failed");
+                if (HtrDebug.Inst.log) Debug.LogError("HZIncentivizedAd adState = fetch_failed");
             }
 
             // The reward is granted only here. "hide" alone grants nothing.

@@ -11,6 +11,6 @@ public class AudioOnStartTrigger : MonoBehaviour
         }
 
         //Start of game trailer mode check
-        MonoSingleton<HtrTrailer>.Inst.CheckTrailerModeStart();
+        HtrTrailer.Inst.CheckTrailerModeStart();
 	}
 }

@@ -12,7 +12,7 @@ public class EnvironmentColorElement : MonoBehaviour
         {
             renderer = GetComponent<Renderer>();
         }
-        MonoSingleton<HtrEnvironment>.Inst.RegisterElement(this);
+        HtrEnvironment.Inst.RegisterElement(this);
     }
 
     public void SetMaterial(Material _mat)

@@ -108,7 +108,7 @@ public class GarageItemButton : MonoBehaviour
 		if (Car != null)
 		{
 			HtrInventory.S_SelectedCar = Car;
-			MonoSingleton<HtrGame>.Inst.SpawnPlayer(MonoSingleton<Garage>.Inst.carParent);
+			HtrGame.Inst.SpawnPlayer(Garage.Inst.carParent);
 		}
 		else if (tintSelect)
 		{
@@ -128,8 +128,8 @@ public class GarageItemButton : MonoBehaviour
 				HtrInventory.S_SelectedCar.SelectItem(Item.code);
 			}
 		}
-		MonoSingleton<HtrInventory>.Inst.SetInventoryAttributes(false);
-		MonoSingleton<HtrInventory>.Inst.UpdateCar(null, null);
+		HtrInventory.Inst.SetInventoryAttributes(false);
+		HtrInventory.Inst.UpdateCar(null, null);
 	}
 
 	public void Deselect()
@@ -156,8 +156,8 @@ public class GarageItemButton : MonoBehaviour
 			{
 				HtrInventory.S_SelectedCar.EquipItem(Item.slot);
 			}
-			MonoSingleton<HtrInventory>.Inst.SetInventoryAttributes(true);
-			MonoSingleton<HtrInventory>.Inst.UpdateCar(null, null);
+			HtrInventory.Inst.SetInventoryAttributes(true);
+			HtrInventory.Inst.UpdateCar(null, null);
 			AudioController.Play("UI_InstallPart");
 			AudioController.Play("UI_Select_Part");
 		}
@@ -214,7 +214,7 @@ public class GarageItemButton : MonoBehaviour
 		image.enabled = false;
 		rawImage.enabled = false;
 		rarityImage.enabled = true;
-		rarityImage.sprite = MonoSingleton<HtrGame>.Inst.rarityChips[(int)item.rarity];
+		rarityImage.sprite = HtrGame.Inst.rarityChips[(int)item.rarity];
 		unlocked = item.S_AnyOfCollectionUnlocked;
 		HtrInventory.Item equippedItem = HtrInventory.S_EquippedCar.GetEquippedItem(item.slot);
 		switch (item.slot)
@@ -301,7 +301,7 @@ public class GarageItemButton : MonoBehaviour
 		else
 		{
 			image.sprite = UI_Garage.Inst.colorSprite;
-			image.color = MonoSingleton<HtrInventory>.Inst.rimDecalTints[colorIndex].tint * ((!unlocked) ? disabledColor : Color.white);
+			image.color = HtrInventory.Inst.rimDecalTints[colorIndex].tint * ((!unlocked) ? disabledColor : Color.white);
 		}
 		if (Item.slot == HtrInventory.SlotType.Trail)
 		{
@@ -311,7 +311,7 @@ public class GarageItemButton : MonoBehaviour
 		}
 		else
 		{
-			txtTitle.text = MonoSingleton<HtrInventory>.Inst.rimDecalTints[colorIndex].name;
+			txtTitle.text = HtrInventory.Inst.rimDecalTints[colorIndex].name;
 		}
 		if (!unlocked)
 		{
@@ -354,7 +354,7 @@ public class GarageItemButton : MonoBehaviour
 		// a static display.
 		CustUtils.SetLayerRecursive(itemModel, "UI");
 		carPlayer = itemModel.GetComponent<HtrPlayer>();
-		MonoSingleton<HtrInventory>.Inst.UpdateCar(Car, carPlayer);
+		HtrInventory.Inst.UpdateCar(Car, carPlayer);
 		carPlayer.SetTrailEnabled(false);
 		carPlayer.SetLightsEnabled(false);
 		carPlayer.enabled = false;
@@ -371,7 +371,7 @@ public class GarageItemButton : MonoBehaviour
 		{
 			// The unequip tile always clears the decal slot, whatever the current category.
 			HtrInventory.S_SelectedCar.UnselectItem(HtrInventory.SlotType.Decal);
-			MonoSingleton<HtrInventory>.Inst.UpdateCar(null, null);
+			HtrInventory.Inst.UpdateCar(null, null);
 		}
 		else if (!Selected)
 		{

@@ -65,7 +65,7 @@ public class HtrDebug : MonoSingleton<HtrDebug>
         // Respawn so the selected car's model and stats apply.
         HtrGame.Inst.SpawnPlayer(Garage.Inst.carParent);
 
-        if (MonoSingleton<HtrDebug>.Inst.log)
+        if (HtrDebug.Inst.log)
         {
             Debug.Log("Speed x" + HtrInventory.SpeedMultiplier + ", TriggerSize " + HtrInventory.ExtraTime + ", Score x" +
                       HtrInventory.ScoreMultiplier);
@@ -97,7 +97,7 @@ public class HtrDebug : MonoSingleton<HtrDebug>
         HtrInventory.S_SelectedCar.SelectItem(HtrInventory.ItemGroups[slot][curItems[(int) slot]].code);
         HtrInventory.Inst.SetInventoryAttributes(true);
         HtrInventory.Inst.UpdateCar(null, null);
-        if (MonoSingleton<HtrDebug>.Inst.log)
+        if (HtrDebug.Inst.log)
         {
             Debug.Log("Speed x" + HtrInventory.SpeedMultiplier + ", TriggerSize " + HtrInventory.ExtraTime + ", Score x" +
                       HtrInventory.ScoreMultiplier);

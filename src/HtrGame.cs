@@ -345,7 +345,7 @@ public class HtrGame : MonoSingleton<HtrGame>
     {
         if (useChallengeCar == false)
         {
-            MonoSingleton<HtrInventory>.Inst.RevertToEquippedCar();
+            HtrInventory.Inst.RevertToEquippedCar();
         }
 
         CurrentState = State.MainMenu;

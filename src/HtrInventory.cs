@@ -26,7 +26,7 @@ public class HtrInventory : MonoSingleton<HtrInventory> {
 			get {
 				// A missing key falls back to the debug unlock-all setting or the car's table
 				// default, so the setting is never written until the value is changed.
-				return PlayerPrefs.GetInt("Car_S_Unlocked" + code, MonoSingleton<HtrDebug>.Inst.unlockAllCars || initiallyUnlocked ? 1 : 0) == 1;
+				return PlayerPrefs.GetInt("Car_S_Unlocked" + code, HtrDebug.Inst.unlockAllCars || initiallyUnlocked ? 1 : 0) == 1;
 			}
 			set {
 				// Only a change from locked to unlocked marks the car new, so unlocking it again
@@ -218,7 +218,7 @@ public class HtrInventory : MonoSingleton<HtrInventory> {
 		private bool UnlockedByDefault {
 			// A car's default paint and trail count as unlocked only while that car is the
 			// selected one, because the check compares against S_SelectedCar.
-			get { return MonoSingleton<HtrDebug>.Inst.unlockAllItems || initiallyUnlocked || (slot == SlotType.Paint && S_SelectedCar != null && S_SelectedCar.defaultPaint == code) || (slot == SlotType.Trail && S_SelectedCar != null && S_SelectedCar.defaultTrail == code); }
+			get { return HtrDebug.Inst.unlockAllItems || initiallyUnlocked || (slot == SlotType.Paint && S_SelectedCar != null && S_SelectedCar.defaultPaint == code) || (slot == SlotType.Trail && S_SelectedCar != null && S_SelectedCar.defaultTrail == code); }
 		}
 		public bool S_Unlocked {
 			get {
@@ -249,7 +249,7 @@ public class HtrInventory : MonoSingleton<HtrInventory> {
 					case SlotType.Back:
 						return S_Unlocked;
 					default:
-						return PlayerPrefs.GetInt("Item_S_AnyOfCollectionUnlocked" + collectionCode, MonoSingleton<HtrDebug>.Inst.unlockAllItems ? 1 : 0) == 1;
+						return PlayerPrefs.GetInt("Item_S_AnyOfCollectionUnlocked" + collectionCode, HtrDebug.Inst.unlockAllItems ? 1 : 0) == 1;
 				}
 			}
 			set {
@@ -770,7 +770,7 @@ public class HtrInventory : MonoSingleton<HtrInventory> {
 		MaxSpeedMultiplier = CustUtils.ProductTo(maxSpeedMultipliers, maxSpeedMultipliers.Length - 2, null);
 		MaxExtraTime = CustUtils.Sum(maxExtraTimes);
 		MaxScoreMultiplier = CustUtils.Sum(maxScoreMultipliers);
-		if (MonoSingleton<HtrDebug>.Inst.log) {
+		if (HtrDebug.Inst.log) {
 			Debug.Log("SPEED MULTIPLIER - min: " + MinSpeedMultiplier + "x, max: " + MaxSpeedMultiplier + "x");
 			Debug.Log("TRIGGER SIZE - min: " + MinExtraTime + ", max: " + MaxExtraTime + "");
 			Debug.Log("SCORE MULTIPLIER - min: " + MinScoreMultiplier + "x, max: " + MaxScoreMultiplier + "x");

@@ -74,7 +74,7 @@ public class HtrNuf : MonoBehaviour
 
     public void CheckNufDriftStart()
     {
-		if (MonoSingleton<HtrDebug>.Inst.disableFtue)
+		if (HtrDebug.Inst.disableFtue)
 			return;
         
         if (!S_NufCompleted && curDriftPrompt < tutorialDriftPrompts.Length)
@@ -85,7 +85,7 @@ public class HtrNuf : MonoBehaviour
 
     public void CheckNufDriftEnd()
     {
-		if (MonoSingleton<HtrDebug>.Inst.disableFtue)
+		if (HtrDebug.Inst.disableFtue)
 			return;
         
         inDrift = false;
@@ -136,7 +136,7 @@ public class HtrNuf : MonoBehaviour
 
     public void CheckNufTap()
     {
-		if (MonoSingleton<HtrDebug>.Inst.disableFtue)
+		if (HtrDebug.Inst.disableFtue)
 			return;
         
         if (!S_NufCompleted && curTapPrompt < tutorialTapPrompts.Length)

@@ -17,7 +17,7 @@ public class HtrTrailer : MonoSingleton<HtrTrailer> {
     /// Trailer mode is on either through the debug switch or while the game is in its trailer
     /// state.
     /// </summary>
-    public static bool Active { get { return MonoSingleton<HtrDebug>.Inst.trailerMode || HtrGame.CurrentState == HtrGame.State.Trailer; } }
+    public static bool Active { get { return HtrDebug.Inst.trailerMode || HtrGame.CurrentState == HtrGame.State.Trailer; } }
 
     IEnumerator trailerRandomiseIe;
     IEnumerator trailerCarRandomiseIe;
@@ -43,7 +43,7 @@ public class HtrTrailer : MonoSingleton<HtrTrailer> {
         RandomiseItem(HtrInventory.SlotType.Middle);
         RandomiseItem(HtrInventory.SlotType.Back);
 
-        MonoSingleton<HtrInventory>.Inst.UpdateCar(null, null);
+        HtrInventory.Inst.UpdateCar(null, null);
     }
 
     /// <summary>
@@ -80,6 +80,6 @@ public class HtrTrailer : MonoSingleton<HtrTrailer> {
         StartCoroutine(trailerCarRandomiseIe = CustUtils.RepeatIntervalTilCondition(trailerCarRandomiseInterval, null, () => {
             RandomiseCar(GetNextColorScheme());
         }, null, false));
-        StartCoroutine(trailerRandomiseIe = CustUtils.RepeatIntervalTilCondition(trailerEnvironmentCycleInterval, null, MonoSingleton<HtrEnvironment>.Inst.TransitionToNext, null, false));
+        StartCoroutine(trailerRandomiseIe = CustUtils.RepeatIntervalTilCondition(trailerEnvironmentCycleInterval, null, HtrEnvironment.Inst.TransitionToNext, null, false));
     }
 }

@@ -127,12 +127,12 @@ public class UI_EOR : MonoBehaviour
         leveledUp = false;
         skip = false;
         PanelManager.Instance.SwitchToScreen(PanelID.HUD, PanelID.EOR);
-        MonoSingleton<Leaderboards>.Inst.PostScore(UI_HUD.Score);
+        Leaderboards.Inst.PostScore(UI_HUD.Score);
 
         // For example, a double-XP multiplier of 2 with the score multiplier bought gives 2 * 2 =
         // 4.
         float upgradeBoost = UI_DoubleXP.XpMultiplier * (HtrStore.S_ScoreMultiplierBought ? 2 : 1);
-        int xpReward = (int)(MonoSingleton<HtrGame>.Inst.GetXpReward() * upgradeBoost);
+        int xpReward = (int)(HtrGame.Inst.GetXpReward() * upgradeBoost);
         // The slider is set from progress read before S_Xp changes, so the bar starts at the old
         // fill and animates forward.
         playerXpSlider.value = xpFillWeight.Evaluate(HtrGame.LevelProgress);
@@ -153,7 +153,7 @@ public class UI_EOR : MonoBehaviour
 
         StartCoroutine(eorIe = EorCr());
 
-        MonoSingleton<VOHandler>.Inst.TriggerVO("VO_GameOver");
+        VOHandler.Inst.TriggerVO("VO_GameOver");
 
         multText.text = upgradeBoost.ToString();
         xpMultHierarchy.SetActive(upgradeBoost > 1);
@@ -177,7 +177,7 @@ public class UI_EOR : MonoBehaviour
 
         CrossPromoPopUp.instance.ShowSmallIcon();
 
-        if (MonoSingleton<HtrGame>.Inst.challengeMode)
+        if (HtrGame.Inst.challengeMode)
         {
             for (int i = 0; i < challangeModeDisable.Length; i++)
             {
@@ -192,17 +192,17 @@ public class UI_EOR : MonoBehaviour
 
         input = false;
         challangeReward = false;
-        if (MonoSingleton<HtrGame>.Inst.challengeMode)
+        if (HtrGame.Inst.challengeMode)
         {
-            string challengeCarCode = UI_ChallengeMode.Inst.freeCars[MonoSingleton<HtrGame>.Inst.curChallengeMode].carCode;
+            string challengeCarCode = UI_ChallengeMode.Inst.freeCars[HtrGame.Inst.curChallengeMode].carCode;
             // The challenge counts as passed only when the score meets the target and the race was
             // won.
-            if (UI_HUD.Score >= UI_ChallengeMode.Inst.freeCars[MonoSingleton<HtrGame>.Inst.curChallengeMode].targetScore && UI_HUD.won)
+            if (UI_HUD.Score >= UI_ChallengeMode.Inst.freeCars[HtrGame.Inst.curChallengeMode].targetScore && UI_HUD.won)
             {
                 if (!HtrInventory.CarLookup[challengeCarCode].S_Unlocked)
                 {
                     HtrInventory.CarLookup[challengeCarCode].S_Unlocked = true;
-                    PopupWindowUI.instance.PopupOrQueue(new PopupMessageBase.PopupInfo("Car Unlocked!", UI_ChallengeMode.Inst.freeCars[MonoSingleton<HtrGame>.Inst.curChallengeMode].unlockImage, "You have unlocked the [X]!".Replace("[X]", HtrInventory.CarLookup[challengeCarCode].name), string.Empty, PopupWindowContainer.PopupIDs.EightysChallange, () =>
+                    PopupWindowUI.instance.PopupOrQueue(new PopupMessageBase.PopupInfo("Car Unlocked!", UI_ChallengeMode.Inst.freeCars[HtrGame.Inst.curChallengeMode].unlockImage, "You have unlocked the [X]!".Replace("[X]", HtrInventory.CarLookup[challengeCarCode].name), string.Empty, PopupWindowContainer.PopupIDs.EightysChallange, () =>
                     {
                         challangeReward = true;
                     }, null));
@@ -249,7 +249,7 @@ public class UI_EOR : MonoBehaviour
             }
         }
 
-        if (!MonoSingleton<HtrGame>.Inst.challengeMode)
+        if (!HtrGame.Inst.challengeMode)
         {
             // prevVal is the slider value before the gain. For example, 0.3 going to a progress of
             // 0.8 animates over 0.5 * barTickUpTime.
@@ -276,7 +276,7 @@ public class UI_EOR : MonoBehaviour
 
                 // Each loop handles one level. It waits for the level-up, unlock and rate-me
                 // panels to close, then refills the bar from zero with the leftover progress.
-                while (MonoSingleton<HtrGame>.Inst.CheckLevelUp())
+                while (HtrGame.Inst.CheckLevelUp())
                 {
                     CrossPromoPopUp.instance.RemoveSmallIcon(()=> {  });
                     leveledUp = true;
@@ -318,7 +318,7 @@ public class UI_EOR : MonoBehaviour
 
                     // Buttons stay locked after a level-up until the garage tutorial runs below.
                     // When the debug FTUE switch is on, they are never locked here.
-                    lockButtons = HtrGame.S_Level > 1 && !S_GarageNufCompleted && !MonoSingleton<HtrDebug>.Inst.disableFtue;
+                    lockButtons = HtrGame.S_Level > 1 && !S_GarageNufCompleted && !HtrDebug.Inst.disableFtue;
                 }
 
                 playerXpSlider.value = xpFillWeight.Evaluate(HtrGame.LevelProgress);
@@ -331,7 +331,7 @@ public class UI_EOR : MonoBehaviour
         }
 
         // The level-up tutorial prompt, shown once.
-        if (!S_LevelUpNufCompleted && !MonoSingleton<HtrDebug>.Inst.disableFtue)
+        if (!S_LevelUpNufCompleted && !HtrDebug.Inst.disableFtue)
         {
             yield return new WaitForSeconds(eorInterval);
 
@@ -357,7 +357,7 @@ public class UI_EOR : MonoBehaviour
 
         yield return new WaitForSeconds(eorInterval);
 
-        if (HtrGame.S_Level > 1 && !S_GarageNufCompleted && !MonoSingleton<HtrDebug>.Inst.disableFtue)
+        if (HtrGame.S_Level > 1 && !S_GarageNufCompleted && !HtrDebug.Inst.disableFtue)
         {
             PanelManager.Instance.Transition(PanelID.FTUE, "On");
             UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.TutorialText, Localisation.Inst.GetLocalisedString("ENTER THE GARAGE", "nuf"));
@@ -421,7 +421,7 @@ public class UI_EOR : MonoBehaviour
         carGO.transform.SetParent(carLocator, false);
         carGO.SetLayerRecursive("UI");
         HtrPlayer ch = carGO.GetComponent<HtrPlayer>();
-        MonoSingleton<HtrInventory>.Inst.UpdateCar(HtrInventory.S_EquippedCar, ch);
+        HtrInventory.Inst.UpdateCar(HtrInventory.S_EquippedCar, ch);
         ch.SetTrailEnabled(false);
         ch.SetLightsEnabled(false);
         ch.enabled = false;
@@ -445,7 +445,7 @@ public class UI_EOR : MonoBehaviour
             paused = false;
         else
             StopCoroutine(eorIe);
-        MonoSingleton<AdHandler>.Inst.AcceptBonusXpOffer(AdWatchSuccess);
+        AdHandler.Inst.AcceptBonusXpOffer(AdWatchSuccess);
     }
 
     public void AdWatchSuccess()
@@ -458,7 +458,7 @@ public class UI_EOR : MonoBehaviour
         doubleScoreClaimedHierarchy.SetActive(true);
         doubleScoreButtonHierarchy.SetActive(false);
         StartCoroutine(eorIe = EorCr(true));
-        MonoSingleton<VOHandler>.Inst.TriggerVO("VO_XPUpgradeApplied");
+        VOHandler.Inst.TriggerVO("VO_XPUpgradeApplied");
     }
     
     /// <summary>
@@ -471,7 +471,7 @@ public class UI_EOR : MonoBehaviour
         if (PanelManager.PanelLookup[PanelID.PlayerLevelUp].gameObject.activeSelf ||
             PanelManager.PanelLookup[PanelID.CarLevelUp].gameObject.activeSelf ||
             PanelManager.PanelLookup[PanelID.Unlock].gameObject.activeSelf ||
-            (!S_LevelUpNufCompleted && UI_HUD.Score > 0 && !MonoSingleton<HtrDebug>.Inst.disableFtue) ||
+            (!S_LevelUpNufCompleted && UI_HUD.Score > 0 && !HtrDebug.Inst.disableFtue) ||
             lockButtons)
         {
             return;
@@ -483,13 +483,13 @@ public class UI_EOR : MonoBehaviour
             {
                 skip = false;
                 UI_DoubleXP.ExtraTime = 0f;
-				MonoSingleton<AdHandler>.Inst.CheckShowInterstitial(HtrGame.InMultiplayer, () =>
+				AdHandler.Inst.CheckShowInterstitial(HtrGame.InMultiplayer, () =>
 				{
 	                HtrGame.InMultiplayer = false;
 		            HtrGame.InLocalChallenge = false;
 			        PanelManager.Instance.SwitchToScreen(PanelID.EOR, PanelID.HUD);
                     CrossPromoPopUp.instance.RemoveSmallIcon(()=> {  });
-				    MonoSingleton<HtrGame>.Inst.RestartGame();
+				    HtrGame.Inst.RestartGame();
 				});
             }
         }
@@ -524,11 +524,11 @@ public class UI_EOR : MonoBehaviour
         UI_DoubleXP.ExtraTime = 0f;
         // The reset runs only when no interstitial is shown. If an ad does appear, this method
         // does not reset.
-        if (MonoSingleton<AdHandler>.Inst.CheckShowInterstitial(HtrGame.InMultiplayer) == false)
+        if (AdHandler.Inst.CheckShowInterstitial(HtrGame.InMultiplayer) == false)
         {
 	        HtrGame.InMultiplayer = false;
             HtrGame.InLocalChallenge = false;
-            MonoSingleton<HtrGame>.Inst.Reset();
+            HtrGame.Inst.Reset();
             CrossPromoPopUp.instance.RemoveSmallIcon(()=> {  });
         }
     }
@@ -548,17 +548,17 @@ public class UI_EOR : MonoBehaviour
         AudioController.Stop("Car_Drifting");
 
         PanelManager.Instance.SwitchToScreen(PanelID.EOR, PanelID.Garage);
-        MonoSingleton<Garage>.Inst.SetGarageCamera(HtrInventory.SlotType.Car);
+        Garage.Inst.SetGarageCamera(HtrInventory.SlotType.Car);
         Garage.CorrectSwivel = false;
 
 		// The skybox is destroyed only when the debug switch leaves it enabled, since with the
 		// switch on it may not exist.
-		if (!MonoSingleton<HtrDebug>.Inst.disableSkybox)
+		if (!HtrDebug.Inst.disableSkybox)
 		{
 			Destroy(HtrGame.Skybox.gameObject);
 		}
 
-		MonoSingleton<HtrGame>.Inst.TransitionToGarage();
+		HtrGame.Inst.TransitionToGarage();
 
         HtrGame.straightToGarage = true;
 
@@ -566,7 +566,7 @@ public class UI_EOR : MonoBehaviour
 
 		// The race has already been left before this check runs, so the interstitial result does
 		// not change the transition.
-		if (MonoSingleton<AdHandler>.Inst.CheckShowInterstitial(HtrGame.InMultiplayer))
+		if (AdHandler.Inst.CheckShowInterstitial(HtrGame.InMultiplayer))
 		{
             return;
 		}

@@ -104,7 +104,7 @@ public class UI_FreeCars : MonoBehaviour
             return;
         }
         
-        MonoSingleton<AdHandler>.Inst.AcceptFreeCarOffer();
+        AdHandler.Inst.AcceptFreeCarOffer();
     }
 
     public void AdWatched()

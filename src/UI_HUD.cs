@@ -142,7 +142,7 @@ public class UI_HUD : MonoBehaviour
         if(scoreTickIe != null)
         {
             StopCoroutine(scoreTickIe);
-            MonoSingleton<HtrGame>.Inst.StopCoroutine(scoreTickIe);
+            HtrGame.Inst.StopCoroutine(scoreTickIe);
         }
 		tickerScoreAnim.Play("Popup", 0, 0f);
         tickerScoreText.text = "+"+(int)addedScore;
@@ -157,7 +157,7 @@ public class UI_HUD : MonoBehaviour
 		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.FullScore, Score.ToString());
 		// Runs on HtrGame's object, not this one, so it keeps going if the HUD is disabled.
 		// DriftEnd and the next tap stop it there.
-		MonoSingleton<HtrGame>.Inst.StartCoroutine(scoreTickIe = CustUtils.TimerLoop(fullScoreTickUpTime, TickUpScore, TickUpScoreEnd, false));
+		HtrGame.Inst.StartCoroutine(scoreTickIe = CustUtils.TimerLoop(fullScoreTickUpTime, TickUpScore, TickUpScoreEnd, false));
     }
 
     public void DriftStart(bool jump = false)
@@ -188,7 +188,7 @@ public class UI_HUD : MonoBehaviour
         if(scoreTickIe != null)
         {
             StopCoroutine(scoreTickIe);
-            MonoSingleton<HtrGame>.Inst.StopCoroutine(scoreTickIe);
+            HtrGame.Inst.StopCoroutine(scoreTickIe);
         }
         prevScore = Score;
 
@@ -203,7 +203,7 @@ public class UI_HUD : MonoBehaviour
         driftScore = 0;
 
         // Transition checks happen after each scoring drift, not every frame.
-        MonoSingleton<HtrEnvironment>.Inst.CheckTransition(false);
+        HtrEnvironment.Inst.CheckTransition(false);
     }
     
     void TickUpScore(float t)
@@ -249,7 +249,7 @@ public class UI_HUD : MonoBehaviour
             if(!HiScore)
             {
                 Popup("NEW HIGH SCORE!", PopupType.Highscore, 1.5f, true);
-                MonoSingleton<VOHandler>.Inst.TriggerVO("VO_NewhighScore", 0f, 1f, true);
+                VOHandler.Inst.TriggerVO("VO_NewhighScore", 0f, 1f, true);
             }
             HiScore = true;
         }
@@ -276,7 +276,7 @@ public class UI_HUD : MonoBehaviour
         else
 		{			
 			comboAnim.Play("Break", 0, 0f);
-			MonoSingleton<VOHandler>.Inst.TriggerVO("VO_ComboLost", 5f);
+			VOHandler.Inst.TriggerVO("VO_ComboLost", 5f);
             Popup("COMBO LOST!", PopupType.ComboBroken, 1);
             AudioController.Play("ComboLost");
 		}
@@ -310,7 +310,7 @@ public class UI_HUD : MonoBehaviour
         ResetTimer();
         // The timer counts down while paused is false, and its duration switches to trailerTime in
         // trailer mode. SetTime still scales t by TimeLimit.
-        MonoSingleton<HtrGame>.Inst.StartCoroutine(timerIe = CustUtils.PausableTimerLoop(HtrTrailer.Active ? MonoSingleton<HtrTrailer>.Inst.trailerTime : HtrGame.TimeLimit, SetTime, ZeroTime, () => HtrGame.Paused, null, true));
+        HtrGame.Inst.StartCoroutine(timerIe = CustUtils.PausableTimerLoop(HtrTrailer.Active ? HtrTrailer.Inst.trailerTime : HtrGame.TimeLimit, SetTime, ZeroTime, () => HtrGame.Paused, null, true));
     }
 
     public void SetTime(float t)
@@ -343,14 +343,14 @@ public class UI_HUD : MonoBehaviour
         if(TimeLeft <= 30 && thirtySecWarning == false)
         {
             Popup("30s REMAIN!", PopupType.Normal, 1);
-            MonoSingleton<VOHandler>.Inst.TriggerVO("VO_Warning_30", 0, 1, true);
+            VOHandler.Inst.TriggerVO("VO_Warning_30", 0, 1, true);
             thirtySecWarning = true;
         }
 
         if(TimeLeft <= 10 && tenSecWarning == false)
         {
             Popup("10s REMAIN!", PopupType.Normal, 1);
-            MonoSingleton<VOHandler>.Inst.TriggerVO("VO_Warning_10", 0, 1, true);
+            VOHandler.Inst.TriggerVO("VO_Warning_10", 0, 1, true);
             tenSecWarning = true;
 			hudTimerBarAnim.Play("Flashing", 0, 0f);
         }
@@ -358,35 +358,35 @@ public class UI_HUD : MonoBehaviour
         if(TimeLeft <= 5 && fiveSecWarning == false)
         {
             Popup("5", PopupType.Normal, 1);
-            MonoSingleton<VOHandler>.Inst.TriggerVO("VO_5", 0, 1, true);
+            VOHandler.Inst.TriggerVO("VO_5", 0, 1, true);
             fiveSecWarning = true;
         }
 
         if(TimeLeft <= 4 && fourSecWarning == false)
         {
             Popup("4", PopupType.Normal, 1);
-            MonoSingleton<VOHandler>.Inst.TriggerVO("VO_4", 0, 1, true);
+            VOHandler.Inst.TriggerVO("VO_4", 0, 1, true);
             fourSecWarning = true;
         }
 
         if(TimeLeft <= 3 && threeSecWarning == false)
         {
             Popup("3", PopupType.Normal, 1);
-            MonoSingleton<VOHandler>.Inst.TriggerVO("VO_3", 0, 1, true);
+            VOHandler.Inst.TriggerVO("VO_3", 0, 1, true);
             threeSecWarning = true;
         }
 
         if(TimeLeft <= 2 && twoSecWarning == false)
         {
             Popup("2", PopupType.Normal, 1);
-            MonoSingleton<VOHandler>.Inst.TriggerVO("VO_2", 0, 1, true);
+            VOHandler.Inst.TriggerVO("VO_2", 0, 1, true);
             twoSecWarning = true;
         }
 
         if(TimeLeft <= 1 && oneSecWarning == false)
         {
             Popup("1", PopupType.Normal, 1);
-            MonoSingleton<VOHandler>.Inst.TriggerVO("VO_1", 0, 1, true);
+            VOHandler.Inst.TriggerVO("VO_1", 0, 1, true);
             oneSecWarning = true;
         }
     }
@@ -395,9 +395,9 @@ public class UI_HUD : MonoBehaviour
     {
         TimeElapsed += Time.deltaTime;
         Popup("Stage Complete!", PopupType.Normal, 1);
-        MonoSingleton<VOHandler>.Inst.TriggerVO("VO_StageComplete", 0, 1, true);
+        VOHandler.Inst.TriggerVO("VO_StageComplete", 0, 1, true);
         AudioController.Play("UI_CrowdCheer");
-        MonoSingleton<HtrGame>.Inst.Eor(true);
+        HtrGame.Inst.Eor(true);
         // SetTime(0) fires any warnings not yet given and shows "00.00". The bar is then forced
         // empty.
         SetTime(0);
@@ -407,7 +407,7 @@ public class UI_HUD : MonoBehaviour
     public void StopTimer()
     {
         if(timerIe != null)
-            MonoSingleton<HtrGame>.Inst.StopCoroutine(timerIe);
+            HtrGame.Inst.StopCoroutine(timerIe);
         timerIe = null;
     }
 
@@ -420,7 +420,7 @@ public class UI_HUD : MonoBehaviour
 			Popup(comboPopups[HtrGame.ComboLength], PopupType.Combo, 2);
 			// The voice clip name is derived from the popup text with '!' trimmed. For example,
 			// "SUPER!" plays "VO_SUPER".
-			MonoSingleton<VOHandler>.Inst.TriggerVO("VO_" + comboPopups[HtrGame.ComboLength].Trim('!'), 0, 1, true);
+			VOHandler.Inst.TriggerVO("VO_" + comboPopups[HtrGame.ComboLength].Trim('!'), 0, 1, true);
 		}
 		else
 		{
@@ -428,7 +428,7 @@ public class UI_HUD : MonoBehaviour
 			// Only the second combo hit says "Perfect". Later unlisted levels show the popup
 			// without voice.
 			if(HtrGame.ComboLength == 2)
-				MonoSingleton<VOHandler>.Inst.TriggerVO("VO_Perfect", 0, 1, true);
+				VOHandler.Inst.TriggerVO("VO_Perfect", 0, 1, true);
 		}
     }
 
@@ -496,7 +496,7 @@ public class UI_HUD : MonoBehaviour
     {
         int prevScore = Score;
         // The result is truncated to an int. For example, 1,234 × 1.5 becomes 1,851.
-        Score = (int)(Score * MonoSingleton<HtrGame>.Inst.completionScoreMultiplier);
+        Score = (int)(Score * HtrGame.Inst.completionScoreMultiplier);
         StartCoroutine(CustUtils.TimerLoop(completionBonusTickUpTime, (float t) => { 
 			UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.FullScore, ((int)Mathf.Lerp(prevScore, Score, t)).ToString()); }, false));
         fullScoreAnim.Play("ANM_ScoreTracker_Mult", 0, 0);
@@ -522,18 +522,18 @@ public class UI_HUD : MonoBehaviour
         }
 
         InCountdown = true;
-        float distToTurn = MonoSingleton<HtrLevel>.Inst.DistanceToFirstTrigger(HtrGame.Player.transform.position);
+        float distToTurn = HtrLevel.Inst.DistanceToFirstTrigger(HtrGame.Player.transform.position);
         float timeToTurn = distToTurn / HtrPlayer.Speed;
         // The wait is timed so "Ready" shows countDownTurnBuffer seconds before the player reaches
         // the first trigger at its current speed. Speed must be non-zero.
-        yield return MonoSingleton<HtrGame>.Inst.StartCoroutine(CustUtils.Delay(timeToTurn - countDownTurnBuffer, null, () => HtrGame.Paused));
+        yield return HtrGame.Inst.StartCoroutine(CustUtils.Delay(timeToTurn - countDownTurnBuffer, null, () => HtrGame.Paused));
         Popup("Ready", PopupType.Big, introCountInverval - 0.01f);
-        MonoSingleton<VOHandler>.Inst.TriggerVO("VO_Ready");
+        VOHandler.Inst.TriggerVO("VO_Ready");
         AudioController.Play("UI_CountdownBeep");
 
-        yield return MonoSingleton<HtrGame>.Inst.StartCoroutine(CustUtils.Delay(introCountInverval, null, () => HtrGame.Paused));
+        yield return HtrGame.Inst.StartCoroutine(CustUtils.Delay(introCountInverval, null, () => HtrGame.Paused));
         Popup("GO!", PopupType.Big, introCountInverval - 0.01f);
-        MonoSingleton<VOHandler>.Inst.TriggerVO("VO_Go");
+        VOHandler.Inst.TriggerVO("VO_Go");
         AudioController.Play("UI_CountdownGo");
 
         // This repeats the condition used at the start, so the DoubleXP panel is removed only on

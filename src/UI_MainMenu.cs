@@ -59,7 +59,7 @@ public class UI_MainMenu : MonoBehaviour
             UpdateXpSlider();
 
 		UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.StoreButton, UI_Garage.S_GarageNufShown);
-		MonoSingleton<HtrStore>.Inst.CheckFppResurface ();
+		HtrStore.Inst.CheckFppResurface ();
 
         if (!HtrNuf.S_NufCompleted && challengeButton != null) 
         {
@@ -69,25 +69,25 @@ public class UI_MainMenu : MonoBehaviour
 
     public void TransitionToGame()
     {
-        MonoSingleton<HtrGame>.Inst.TransitionToGame(true);
+        HtrGame.Inst.TransitionToGame(true);
     }
 
     public void TransitionToGarage()
     {
 		PanelManager.Instance.SwitchToScreen(PanelID.MainMenu, PanelID.Garage);
-        MonoSingleton<Garage>.Inst.SetGarageCamera(HtrInventory.SlotType.Car);
+        Garage.Inst.SetGarageCamera(HtrInventory.SlotType.Car);
         Garage.CorrectSwivel = false;
-        MonoSingleton<HtrGame>.Inst.TransitionToGarage();
+        HtrGame.Inst.TransitionToGarage();
     }
 
     public void ToggleMute()
     {
-        MonoSingleton<HtrGame>.Inst.ToggleMute();
+        HtrGame.Inst.ToggleMute();
     }
 
     public void ShowLeaderboards()
     {
-        MonoSingleton<Leaderboards>.Inst.ShowLeaderboards();
+        Leaderboards.Inst.ShowLeaderboards();
     }
 
     public void BonusXp()
@@ -101,7 +101,7 @@ public class UI_MainMenu : MonoBehaviour
         float prevVal = xpSlider.value;
         // Runs on HtrGame so the slide finishes even if the menu is disabled. It eases from the
         // bar's current value.
-        MonoSingleton<HtrGame>.Inst.StartCoroutine(CustUtils.TimerLoop(slideTime, (float t) => 
+        HtrGame.Inst.StartCoroutine(CustUtils.TimerLoop(slideTime, (float t) => 
         { 
             xpSlider.value = Mathf.SmoothStep(prevVal, HtrGame.LevelProgress, t); 
         }, 
@@ -170,7 +170,7 @@ public class UI_MainMenu : MonoBehaviour
 
 	void ShowRewardedAd()
 	{
-		MonoSingleton<AdHandler>.Inst.ShowIncentivizedAd(OpenLootbox, "Hour Lootbox");
+		AdHandler.Inst.ShowIncentivizedAd(OpenLootbox, "Hour Lootbox");
 	}
 
 	void OpenLootbox()
@@ -178,6 +178,6 @@ public class UI_MainMenu : MonoBehaviour
 		// The timer restarts only when the ad reports completion through this callback.
 		S_HourTimerStart = DateTime.Now;
 		HtrGatcha.AddPendingBox(HtrGatcha.BoxType.NoCar);
-		MonoSingleton<HtrGatcha>.Inst.OpenBoxes();
+		HtrGatcha.Inst.OpenBoxes();
 	}
 }

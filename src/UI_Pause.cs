@@ -12,12 +12,12 @@ public class UI_Pause : MonoBehaviour
         HtrGame.PauseCooldown = true;
         // Pausing is blocked for pauseCooldown seconds after resuming. This runs on HtrGame
         // because the pause panel is turned off.
-        MonoSingleton<HtrGame>.Inst.StartCoroutine(CustUtils.Delay(pauseCooldown, () => { HtrGame.PauseCooldown = false; }));
+        HtrGame.Inst.StartCoroutine(CustUtils.Delay(pauseCooldown, () => { HtrGame.PauseCooldown = false; }));
 	}
 
 	public void MainMenu()
     {
 		HtrGame.Paused = false;
-		MonoSingleton<HtrGame>.Inst.Reset();
+		HtrGame.Inst.Reset();
 	}
 }

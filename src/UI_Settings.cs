@@ -42,7 +42,7 @@ public class UI_Settings : MonoBehaviour
 
     public void ToggleMute()
     {
-        MonoSingleton<HtrGame>.Inst.ToggleMute();
+        HtrGame.Inst.ToggleMute();
         RefreshMuteText();
     }
 }

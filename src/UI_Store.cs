@@ -19,7 +19,7 @@ public class UI_Store : MonoBehaviour
     {
         // Refresh on every enable so purchases made while the screen was hidden show up at once.
         UpdateButtons();
-        MonoSingleton<HtrStore>.Inst.UpdateButtons();
+        HtrStore.Inst.UpdateButtons();
     }
 
     public GameObject fppCountdownHierarchy;

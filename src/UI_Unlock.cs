@@ -99,7 +99,7 @@ public class UI_Unlock : MonoBehaviour
     {
         // Stores the gatcha result in RewardCode and sets isCar in the same call; an empty or null
         // code means there is nothing to open.
-        return !string.IsNullOrEmpty(RewardCode = MonoSingleton<HtrGatcha>.Inst.GetReward(out isCar));
+        return !string.IsNullOrEmpty(RewardCode = HtrGatcha.Inst.GetReward(out isCar));
     }
 
     public static bool ShowMultiOnBoard { get; set; }
@@ -142,7 +142,7 @@ public class UI_Unlock : MonoBehaviour
             carModel.SetLayerRecursive("Unlock");
             var htrPlayer = carModel.GetComponent<HtrPlayer>();
             htrPlayer.enabled = false;
-            MonoSingleton<HtrInventory>.Inst.UpdateCar(car, htrPlayer);
+            HtrInventory.Inst.UpdateCar(car, htrPlayer);
             htrPlayer.SetLightsEnabled(false);
             UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.PartName, string.Empty);
         }
@@ -208,7 +208,7 @@ public class UI_Unlock : MonoBehaviour
         bannerCarModel.SetLayerRecursive("UI");
         var htrPlayer = bannerCarModel.GetComponent<HtrPlayer>();
         htrPlayer.enabled = false;
-        MonoSingleton<HtrInventory>.Inst.UpdateCar(car, htrPlayer);
+        HtrInventory.Inst.UpdateCar(car, htrPlayer);
         htrPlayer.SetLightsEnabled(false);
         htrPlayer.SetTrailEnabled(false);
     }
@@ -339,7 +339,7 @@ public class UI_Unlock : MonoBehaviour
 
     public void ReRoll()
     {
-        MonoSingleton<AdHandler>.Inst.ShowIncentivizedAd(ReRollUnlock, "Re Roll");
+        AdHandler.Inst.ShowIncentivizedAd(ReRollUnlock, "Re Roll");
     }
 
     /// <summary>
