@@ -276,10 +276,10 @@ public class HtrGame : MonoSingleton<HtrGame>
                 }
             };
             PopupWindowUI.instance.PopupOrQueue(new PopupMessageBase.PopupInfo(_title: "Permission Required",
-                                                                                _prefab: null,
+                                                                                _image: null,
                                                                                 _msg: "So that Drift IT! can save your player data we need to request access to your storage",
                                                                                 _posButtonName: "OK",
-                                                                                _posOption: PopupWindowContainer.PopupIDs.SingleOption,
+                                                                                _windowId: PopupWindowContainer.PopupIDs.SingleOption,
                                                                                 _posAction: () => { NoodlePermissionGranter.GrantPermission(NoodlePermissionGranter.NoodleAndroidPermission.WriteExternalStorage); },
                                                                                 _negAction: null));
 

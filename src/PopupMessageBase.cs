@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class PopupMessageBase : MonoBehaviour
 {
     /// <summary>
-    /// One popup request: texts, the window layout to show it in (_posOption) and the actions of
+    /// One popup request: texts, the window layout to show it in (_windowId) and the actions of
     /// its positive and negative buttons.
     /// </summary>
     public class PopupInfo
@@ -22,14 +22,14 @@ public class PopupMessageBase : MonoBehaviour
         public Action positiveAction;
         public Action negativeAction;
 
-        public PopupInfo(string _title, Sprite _prefab, string _msg, string _posButtonName,
-            PopupWindowContainer.PopupIDs _posOption, Action _posAction = null, Action _negAction = null)
+        public PopupInfo(string _title, Sprite _image, string _msg, string _posButtonName,
+            PopupWindowContainer.PopupIDs _windowId, Action _posAction = null, Action _negAction = null)
         {
             title = _title;
-            image = _prefab;
+            image = _image;
             message = _msg;
             positiveButtonName = _posButtonName;
-            windowId = _posOption;
+            windowId = _windowId;
             positiveAction = _posAction;
             negativeAction = _negAction;
         }
