@@ -102,7 +102,7 @@ public class GarageItemButton : MonoBehaviour
 	public void Select()
 	{
 		Selected = true;
-		itemAnim.SetBool("Selected", value: true);
+		itemAnim.SetBool("Selected", true);
 		UI_Garage.Inst.SetConfirmOverlayParent((!unlocked || Equipped) ? null : transform);
 		UI_Garage.Inst.SetPrevSelectedItemAnimator(this);
 		if (Car != null)
@@ -135,7 +135,7 @@ public class GarageItemButton : MonoBehaviour
 	public void Deselect()
 	{
 		Selected = false;
-		itemAnim.SetBool("Selected", value: false);
+		itemAnim.SetBool("Selected", false);
 	}
 
 	/// <summary>
@@ -174,11 +174,11 @@ public class GarageItemButton : MonoBehaviour
 		// Only one preview car is kept per tile; the old one is removed before the new one spawns.
 		if (carHolder.childCount > 0)
 		{
-			Object.Destroy(carHolder.GetChild(0).gameObject);
+			Destroy(carHolder.GetChild(0).gameObject);
 		}
 		SpawnCar(carHolder);
 		// Locked cars show the disabled panel material instead of their selected paint.
-		Material mat = ((!car.S_Unlocked) ? UI_Garage.Inst.disabledPanelMaterial : (car.GetSelectedItem(HtrInventory.SlotType.Paint).asset as Material));
+		Material mat = !car.S_Unlocked ? UI_Garage.Inst.disabledPanelMaterial : car.GetSelectedItem(HtrInventory.SlotType.Paint).asset as Material;
 		carPlayer.ApplyPaintJob(mat);
 		carPlayer.animator.enabled = false;
 		image.enabled = false;
@@ -240,7 +240,7 @@ public class GarageItemButton : MonoBehaviour
 			{
 				rawImage.texture = material.GetTexture("_Diffuse");
 			}
-			rawImage.color = ((unlocked || unlockScreen) ? Color.white : disabledColor);
+			rawImage.color = unlocked || unlockScreen ? Color.white : disabledColor;
 			break;
 		}
 		case HtrInventory.SlotType.Rims:
@@ -252,13 +252,13 @@ public class GarageItemButton : MonoBehaviour
 			{
 				image.enabled = true;
 				image.sprite = item.icon;
-				image.color = ((unlocked || unlockScreen) ? Color.white : disabledColor);
+				image.color = unlocked || unlockScreen ? Color.white : disabledColor;
 			}
 			else if (unlockScreen)
 			{
 				image.enabled = true;
 				image.sprite = item.Collection[0].icon;
-				image.color = ((unlocked || unlockScreen) ? Color.white : disabledColor);
+				image.color = unlocked || unlockScreen ? Color.white : disabledColor;
 			}
 			break;
 		}
@@ -296,12 +296,12 @@ public class GarageItemButton : MonoBehaviour
 		if (Item.slot == HtrInventory.SlotType.Trail)
 		{
 			image.sprite = Item.colorIcon;
-			image.color = Color.white * ((!unlocked) ? disabledColor : Color.white);
+			image.color = Color.white * (!unlocked ? disabledColor : Color.white);
 		}
 		else
 		{
 			image.sprite = UI_Garage.Inst.colorSprite;
-			image.color = HtrInventory.Inst.rimDecalTints[colorIndex].tint * ((!unlocked) ? disabledColor : Color.white);
+			image.color = HtrInventory.Inst.rimDecalTints[colorIndex].tint * (!unlocked ? disabledColor : Color.white);
 		}
 		if (Item.slot == HtrInventory.SlotType.Trail)
 		{
@@ -348,7 +348,7 @@ public class GarageItemButton : MonoBehaviour
 	private void SpawnCar(Transform holder)
 	{
 		// With no car set, the selected car's prefab is used.
-		itemModel = Object.Instantiate((Car != null) ? Car.Prefab : HtrInventory.S_SelectedCar.Prefab);
+		itemModel = Instantiate(Car != null ? Car.Prefab : HtrInventory.S_SelectedCar.Prefab);
 		itemModel.transform.SetParent(holder, worldPositionStays: false);
 		// The preview goes on the UI layer and has its behaviour, trail and lights off so it stays
 		// a static display.
