@@ -9,7 +9,7 @@ using Xunit;
 /// <summary>
 /// Rounds played from the start command's scene with typed input: the tutorial round, drifts,
 /// time-out, end of round, pause. The HUD's popups have a cooldown on the wall clock, so a test
-/// sleeps a second where a popup must not fall inside the previous one's.
+/// sleeps past the previous popup's cooldown where a popup must not fall inside it.
 /// </summary>
 public class RoundTests : GameScene
 {
@@ -122,11 +122,13 @@ public class RoundTests : GameScene
     [Fact]
     public void ARoundLeftToTimeOutIsAStageCompleteWithItsBonus()
     {
-        // Seed 4's last second has no drift, whose popup would hold "Stage Complete!" back.
+        // Seeded before the reset too, the whole road is seed 4's, whose last second has no drift.
+        // Past the longest cooldown (a combo's 2 s), no earlier popup holds "Stage Complete!" back.
+        UnityEngine.Random.InitState(4);
         ReturningPlayer(4);
         Do("set HtrDebug.autoPlay true", "call UI_MainMenu.TransitionToGame");
         WaitFor("Timer: 00.", 0.5f);
-        Thread.Sleep(1100);
+        Thread.Sleep(2100);
         WaitFor("Status: Stage Complete!");
         Assert.True(UI_HUD.won);
         int score = UI_HUD.Score;
