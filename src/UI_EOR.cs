@@ -224,7 +224,8 @@ public class UI_EOR : MonoBehaviour
         }
 
         // This is the first tap-to-continue prompt, the experience tutorial. The level-up prompt
-        // at the end of the sequence has a flag of its own.
+        // at the end of the sequence has a flag of its own; with the tutorials off that prompt is
+        // skipped, and this one completes it.
         if (!S_XpNufCompleted)
         {
             HtrNuf.Continue = false;
@@ -235,6 +236,11 @@ public class UI_EOR : MonoBehaviour
             }
 
             S_XpNufCompleted = true;
+            if (HtrDebug.Inst.disableFtue)
+            {
+                S_LevelUpNufCompleted = true;
+            }
+
             TutorialManager.AdvanceTutorial();
 
             yield return StartCoroutine(CustUtils.Delay(eorInterval, null, null, () => skip));

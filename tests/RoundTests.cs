@@ -139,6 +139,20 @@ public class RoundTests : GameScene
     }
 
     [Fact]
+    public void WithTheTutorialsOffAScoringNewProfileLeavesTheResults()
+    {
+        Do("set HtrDebug.disableFtue true", "set HtrDebug.autoPlay true", "call UI_MainMenu.TransitionToGame");
+        WaitFor("popup Message: Tap to continue", 0.5f);
+        Assert.True(UI_HUD.Score > 0);
+        Do("call PopupWindowUI.PositiveButton");
+        WaitFor("panels: EOR, Unlock", 0.5f);
+        Do("call UI_Unlock.ProgressUnlock", "wait 2", "call UI_Unlock.ClaimReward");
+        WaitFor("popup Title: Loot Box!", 0.5f);
+        Do("call PopupWindowUI.PositiveButton", "wait 5");
+        Assert.Contains("state: Garage", Do("call UI_EOR.TransitionToGarage", "wait 1", "show"));
+    }
+
+    [Fact]
     public void XpAndHighScoreOutliveARestartOfTheProgram()
     {
         ReturningPlayer(2);
